@@ -1,0 +1,8 @@
+namespace DorveVex{
+    /// <summary>
+    /// Empty class; nothing in this code uses it.
+    /// </summary>
+    class IProvidesTelemetryConfiguration
+    {
+    }
+}

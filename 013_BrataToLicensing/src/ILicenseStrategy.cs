@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace BrataTo.Licensing
+{
+    public interface ILicenseStrategy
+    {
+        Task<TokenizedLicenseInformation> GetLicenseInformationAsync();
+        Task<bool> DeactivateAsync();
+    }
+}
