@@ -28,6 +28,7 @@ namespace BrataTo.Analysis
         NotEvaluated = 0,
         Improved,
         NotImproved,
-        RequestFailed
+        RequestFailed,
+        Cancelled
     }
 }

@@ -25,7 +25,7 @@ namespace BrataTo.Core
             if (_isSet)
             {
                 // Registering while a context is already set is refused.
-                throw new ArgumentNullException(nameof(context));
+                throw new InvalidOperationException("A context is already registered.");
             }
             _isSet = true;
             _context = context;

@@ -224,8 +224,8 @@ namespace BrataTo.Core
             var licenseJwt = CONFIGURATION_SETTINGS?["LicenseJwt"];
             if (licenseJwt != null)
             {
-                // Moves the value into the token settings group; this throws if that group is
-                // absent while the configuration group has the value.
+                // Moves the value into the token settings group, created when absent.
+                TOKEN_SETTINGS ??= _tokenizedGroups["BrataTo.Common.TokenSettings"] = new JObject();
                 TOKEN_SETTINGS["LicenseJwt"] = licenseJwt;
                 // Parent is the JProperty, so removing it deletes the key as well as the value.
                 licenseJwt.Parent.Remove();

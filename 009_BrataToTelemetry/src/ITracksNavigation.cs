@@ -23,6 +23,7 @@ namespace BrataTo.Telemetry
         DeleteConfiguration,
         PublishConfiguration,
         AfterAutoFind,
+        Home,
     }
 
     public interface ITracksNavigation

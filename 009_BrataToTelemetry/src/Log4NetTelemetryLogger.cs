@@ -30,7 +30,7 @@ namespace BrataTo.Telemetry
         public static IAppender CreateTelemetryAppender(string logFolder)
         {
             var productName =
-                Process.GetCurrentProcess().MainModule.FileVersionInfo.FileDescription.Replace(" ", "_");
+                Process.GetCurrentProcess().MainModule.FileVersionInfo.FileDescription?.Replace(" ", "_") ?? "QVS";
             var systemId = DorveVex.SystemDetailCapture.GetGuid();
 
             // Rolls over at 10 MB and keeps 5 backups. MinimalLock lets another process open the

@@ -217,7 +217,7 @@ namespace BrataTo.Telemetry
         }
 
         /// <summary>
-        /// Throws if system is null: the SystemId line handles null, but system.Details does not.
+        /// A null system gives an empty SystemId and no details.
         /// </summary>
         private static void StartTrackApplicationSession(Product productBeingTracked, HostSystem system, ApplicationSession appSession, TelemetryTracker tracker)
         {
@@ -229,7 +229,7 @@ namespace BrataTo.Telemetry
                 ["ProductVersion"] = productBeingTracked.Version
             };
 
-            if (system.Details != null)
+            if (system?.Details != null)
             {
                 foreach (var pair in system.Details)
                 {
@@ -370,7 +370,7 @@ namespace BrataTo.Telemetry
                 // tracking app session end
                 var finalTelemetry = new TelemetryEvent(END, TelemetryEvent.EventType.AppSession, currentlyActiveProduct, new Dictionary<string, string>
                 {
-                    ["SessionId"] = _telemetryContextManager?.CurrentContextDetails?.ActiveAppSession.ID
+                    ["SessionId"] = _telemetryContextManager?.CurrentContextDetails?.ActiveAppSession?.ID
                 });
                 telemetryTracker?.Track(finalTelemetry);
 

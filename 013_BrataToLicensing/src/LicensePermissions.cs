@@ -80,7 +80,7 @@ namespace BrataTo.Licensing
 	            }
 	            else
 	            {
-		            permissionsString = jwtSecurityToken.Claims.First(x => x.Type == PermissionStrings.PermissionsClaim).Value;
+		            permissionsString = jwtSecurityToken.Claims.FirstOrDefault(x => x.Type == PermissionStrings.PermissionsClaim)?.Value ?? string.Empty;
 	            }
 	            HasConfigurationReadPermission = HasPermissionValue(permissionsString, PermissionStrings.ConfigurationPermission, PermissionStrings.Read);
                 HasConfigurationWritePermission = HasPermissionValue(permissionsString, PermissionStrings.ConfigurationPermission, PermissionStrings.Write);

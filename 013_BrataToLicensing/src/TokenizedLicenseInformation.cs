@@ -50,6 +50,7 @@ namespace BrataTo.Licensing
         /// <param name="jwt">the tokenised license</param>
         public TokenizedLicenseInformation(string jwt, string errorMessage = null)
         {
+            Permissions = new LicensePermissions(null);
             if (!string.IsNullOrEmpty(jwt))
             {
                 try

@@ -4,7 +4,7 @@ namespace BrataTo.IdentityManagement
 {
     public class AuthenticationException : Exception
     {
-        public AuthenticationException(Exception e) { }
+        public AuthenticationException(Exception e) : base(e.Message, e) { }
 
         public AuthenticationException(string message)
             : base(message) { }

@@ -4,7 +4,7 @@ namespace BrataTo.IdentityManagement
 {
     public class AuthorizationException : Exception
     {
-        public AuthorizationException(Exception e) { }
+        public AuthorizationException(Exception e) : base(e.Message, e) { }
 
         public AuthorizationException(string message)
             : base(message) { }

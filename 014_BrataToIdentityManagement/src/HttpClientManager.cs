@@ -15,7 +15,7 @@ namespace BrataTo.IdentityManagement
 {
     public class HttpClientManager : IHttpClientService, IDisposable
     {
-        private static readonly ILog _logger = LogManager.GetLogger(typeof(ServerClient));
+        private static readonly ILog _logger = LogManager.GetLogger(typeof(HttpClientManager));
 
         internal static readonly JsonSerializerOptions s_serializerOptions = new()
         {
@@ -182,7 +182,7 @@ namespace BrataTo.IdentityManagement
             }
             catch (TaskCanceledException ex)
             {
-                _logger.ErrorFormat("Request to {0} timed out after {1} seconds", ex, request.RequestUri.AbsolutePath, _httpClient.Timeout.TotalSeconds);
+                _logger.Error(string.Format("Request to {0} timed out after {1} seconds", request.RequestUri.AbsolutePath, _httpClient.Timeout.TotalSeconds), ex);
                 throw;
             }
         }

@@ -57,7 +57,7 @@ namespace BrataTo.IdentityManagement
             }
             catch (TaskCanceledException ex)
             {
-                _logger.ErrorFormat("Request to {0} timed out after {1} seconds", ex, request.RequestUri.AbsolutePath, _httpClientManager.HttpClient.Timeout.TotalSeconds);
+                _logger.Error(string.Format("Request to {0} timed out after {1} seconds", request.RequestUri.AbsolutePath, _httpClientManager.HttpClient.Timeout.TotalSeconds), ex);
                 // Bare throw keeps the original stack trace for callers.
                 throw;
             }

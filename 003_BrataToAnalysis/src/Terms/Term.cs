@@ -1,4 +1,3 @@
-using BrataTo.Analysis.Terms.Preprocessing;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,6 +1,4 @@
-using BrataTo.Analysis.Extraction;
 using System.Collections.Generic;
-using static BrataTo.Analysis.Terms.PhraseInstanceFeatures;
 
 namespace BrataTo.Analysis.Terms
 {

@@ -63,7 +63,7 @@ namespace BrataTo.Common.Analysis
             _configurationManager.OnSelectedConfigurationChanged += OnConfigurationChanged;
 
             string cfg = PreProcessConfig(_configurationManager.SelectedConfiguration);
-            _pipeline = new DocPipeline(cfg, IOMode.Json, AnalysisFeatures());
+            _pipeline = new DocPipeline(cfg, IOMode.Utf8, AnalysisFeatures());
 
             // The pipeline is filled with requirements already in the model, since only later
             // changes arrive through events.
@@ -96,7 +96,7 @@ namespace BrataTo.Common.Analysis
             // The setting is read each time a pipeline is built, so a change takes effect on the
             // next configuration change.
             if (SystemSettings.Default.EarsEnabled == false) return SELDENO.QwlAnalyzer.Features.None;
-            return SELDENO.QwlAnalyzer.Features.Ears;
+            return SELDENO.QwlAnalyzer.Features.EarsTemplates;
         }
 
 
@@ -129,7 +129,7 @@ namespace BrataTo.Common.Analysis
             // The current pipeline is replaced as a whole. All requirements are then pushed again
             // so the new pipeline holds the document's current set.
             _pipeline?.Dispose();
-            _pipeline = new DocPipeline(cfg, IOMode.Json, AnalysisFeatures());
+            _pipeline = new DocPipeline(cfg, IOMode.Utf8, AnalysisFeatures());
             PushExistingRequirements();
         }
 

@@ -127,11 +127,11 @@ namespace BrataTo.Common.Licensing
 
             if (string.Equals(serverTypeValue, "qts", System.StringComparison.OrdinalIgnoreCase))
             {
-                ServerType = ServerType.Qts;
+                ServerType = ServerType.QTS;
                 return;
             }
 
-            ServerType = ServerType.Unsupported;
+            ServerType = ServerType.Unknown;
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace BrataTo.Common.Main
             HostWindowProvider.CenterOnHost(view, window);
 
             bool? dialogResult;
-            using (var telemetry = new TelemetryClient().TrackModalNavigation(NavigationLocation.ConfigsWindow))
+            using (var telemetry = new TelemetryClient().TrackModalNavigation(NavigationLocation.Configuration))
             {
                 dialogResult = view.ShowDialog();
             }

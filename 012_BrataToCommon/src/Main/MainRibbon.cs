@@ -249,7 +249,7 @@ namespace BrataTo.Common.Main
                     else
                     {
                         // Navigation is tracked before the controller is destroyed.
-                        _telemetryClient.TrackNavigation(BrataTo.Telemetry.NavigationLocation.BrataTo, null);
+                        _telemetryClient.TrackNavigation(BrataTo.Telemetry.NavigationLocation.Home, null);
                         _controllerRegistery.GetController(context)?.Destroy();
                     }
                 }
@@ -1121,7 +1121,7 @@ namespace BrataTo.Common.Main
             try
             {
                 return _controllerRegistery.HasController(control)
-                    && ServerData.ServerType == ServerType.QRAcloud;
+                    && ServerData.ServerType == ServerType.Cloud;
             }
             catch (Exception ex)
             {
@@ -1140,7 +1140,7 @@ namespace BrataTo.Common.Main
                 var controller = _controllerRegistery.GetController(control);
                 if (controller != null)
                 {
-                    return ServerData.ServerType == ServerType.QRAcloud
+                    return ServerData.ServerType == ServerType.Cloud
                         ? "Open your QRAcloud portal in a web browser."
                         : "This feature is only available to QRAcloud customers.";
                 }
@@ -1166,7 +1166,7 @@ namespace BrataTo.Common.Main
                 {
                     // Repeats the check from GoToPortal_GetEnabled, because the action is still
                     // guarded even if the ribbon state is stale.
-                    if (ServerData.ServerType != ServerType.QRAcloud)
+                    if (ServerData.ServerType != ServerType.Cloud)
                     {
                         _logger.Warn("Go to portal action invoked, but server is not cloud.");
                         return;

@@ -1087,7 +1087,7 @@ namespace BrataTo.Common.Main {
         /// <summary>
         /// Reports Unknown when no view is active.
         /// </summary>
-        BrataTo.Telemetry.NavigationLocation IQvsView.Location => ActiveQvsView?.Location ?? BrataTo.Telemetry.NavigationLocation.Unknown;
+        BrataTo.Telemetry.NavigationLocation IQvsView.Location => ActiveQvsView?.Location ?? BrataTo.Telemetry.NavigationLocation.None;
         public void UpdateView() {
             ActiveQvsView?.UpdateView();
         }

@@ -128,7 +128,7 @@ namespace BrataTo.Common.Main
             //Qts validator
             ConfigurationNameValidator? configurationNameValidator = null;
             // Any other server type leaves the validator null.
-            if (serverType == ServerType.Qts)
+            if (serverType == ServerType.QTS)
             {
                 configurationNameValidator = new QtsConfigurationNameValidator((BrataTo.IdentityManagement.QtsClient)client);
             }
@@ -181,7 +181,7 @@ namespace BrataTo.Common.Main
                 // trip is skipped.
                 if (!string.IsNullOrEmpty(challengeCode))
                 {
-                    string keyFingerprint = serverType == ServerType.Qts
+                    string keyFingerprint = serverType == ServerType.QTS
                         ? QwlLocking.QtsKeyFingerprint()
                         : QwlLocking.CloudKeyFingerprint();
 
@@ -232,7 +232,7 @@ namespace BrataTo.Common.Main
                     await rewriteSettingsService.GetRewriteSettingsAsync();
                 }
 
-                if (serverFeatures.IsFeatureSupported(ServerFeature.Telemetry))
+                if (serverFeatures.IsFeatureSupported(ServerFeature.CloudTelemetry))
                 {
                     cloudTelemetryService = new CloudTelemetryService(httpClientManager);
                 }

@@ -310,7 +310,7 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
                      case SuggestionUserActionType.DeclineRewrite:
                         _logger.Info($"User action: DeclineRewrite for requirement: {e.AnalyzedRequirement?.Requirement?.OfficeId}");
                         analyzedRequirement.ClearSuggestedRewrites();
-                        analyzedRequirement.RewriteOutcome = RewriteOutcome.None;
+                        analyzedRequirement.RewriteOutcome = RewriteOutcome.NotEvaluated;
                         break;
                      case SuggestionUserActionType.CopySingle:
                         _logger.Info($"User action: CopySingle for requirement: {e.AnalyzedRequirement?.Requirement?.OfficeId}");
@@ -418,7 +418,7 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
                 if (analyzedReq != null)
                 {
                     analyzedReq.RewriteOutcome = RewriteOutcome.Cancelled;
-                    analyzedReq.RewriteRequestFailureReason = RewriteRequestFailureReason.UnknownError;
+                    analyzedReq.RewriteRequestFailureReason = RewriteRequestFailureReason.Unknown;
                 }
             }
         }
@@ -551,7 +551,7 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
                 // results do not show while the new one runs. Selecting the requirement keeps it
                 // focused in the list.
                 analyzedRequirement.IsRewriteInProgress = true;
-                analyzedRequirement.RewriteOutcome = RewriteOutcome.None;
+                analyzedRequirement.RewriteOutcome = RewriteOutcome.NotEvaluated;
                 analyzedRequirement.RewriteRequestFailureReason = RewriteRequestFailureReason.None;
                 analyzedRequirement.IsSelected = true;
 
@@ -571,8 +571,8 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
                 if (rewriteResponse == null)
                 {
                     _logger.Warn($"Rewrite service returned a null response for requirement {analyzedRequirement.Requirement.OfficeId}");
-                    analyzedRequirement.RewriteRequestFailureReason = RewriteRequestFailureReason.UnknownError;
-                    analyzedRequirement.RewriteOutcome = RewriteOutcome.Failed;
+                    analyzedRequirement.RewriteRequestFailureReason = RewriteRequestFailureReason.Unknown;
+                    analyzedRequirement.RewriteOutcome = RewriteOutcome.RequestFailed;
                     analyzedRequirement.ClearSuggestedRewrites();
                     return;
                 }
@@ -580,8 +580,8 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
                 if (!rewriteResponse.IsSuccess)
                 {
                     _logger.Warn($"Rewrite service indicated failure (IsSuccess=false) for requirement {analyzedRequirement.Requirement.OfficeId}");
-                    analyzedRequirement.RewriteRequestFailureReason = RewriteRequestFailureReason.ServiceError;
-                    analyzedRequirement.RewriteOutcome = RewriteOutcome.Failed;
+                    analyzedRequirement.RewriteRequestFailureReason = RewriteRequestFailureReason.ServerError;
+                    analyzedRequirement.RewriteOutcome = RewriteOutcome.RequestFailed;
                     analyzedRequirement.ClearSuggestedRewrites();
                     return;
                 }
@@ -623,7 +623,7 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
                 else
                 {
                     analyzedRequirement.RewriteRequestFailureReason = RewriteRequestFailureReason.Timeout;
-                    analyzedRequirement.RewriteOutcome = RewriteOutcome.Failed;
+                    analyzedRequirement.RewriteOutcome = RewriteOutcome.RequestFailed;
                 }
             }
             catch (HttpRequestException)
@@ -631,14 +631,14 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
                 sw.Stop();
                 analyzedRequirement.ClearSuggestedRewrites();
                 analyzedRequirement.RewriteRequestFailureReason = RewriteRequestFailureReason.NetworkError;
-                analyzedRequirement.RewriteOutcome = RewriteOutcome.Failed;
+                analyzedRequirement.RewriteOutcome = RewriteOutcome.RequestFailed;
             }
             catch (Exception ex)
             {
                 sw.Stop();
                 analyzedRequirement.ClearSuggestedRewrites();
-                analyzedRequirement.RewriteRequestFailureReason = RewriteRequestFailureReason.UnknownError;
-                analyzedRequirement.RewriteOutcome = RewriteOutcome.Failed;
+                analyzedRequirement.RewriteRequestFailureReason = RewriteRequestFailureReason.Unknown;
+                analyzedRequirement.RewriteOutcome = RewriteOutcome.RequestFailed;
                 _logger.Error($"Failed to generate rewrites for requirement {analyzedRequirement.Requirement.OfficeId}", ex);
             }
             finally
@@ -837,7 +837,7 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
                     }
                     if (ar.TemplateAnalysisResult != null && ar.TemplateAnalysisResult.Problems.Any())
                     {
-                        _qualityAnalysisResultViewModel.ProblemTypeInstanceCounters.FirstOrDefault(c => c.Type == ProblemTypeIdentifier.TemplateSectionPresent).Count++;
+                        _qualityAnalysisResultViewModel.ProblemTypeInstanceCounters.FirstOrDefault(c => c.Type == ProblemTypeIdentifier.TemplateSection).Count++;
                     }
                 }
             }
@@ -1063,7 +1063,7 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
                     }
                     if (analyzedRequirement.TemplateAnalysisResult != null && analyzedRequirement.TemplateAnalysisResult.Problems.Any())
                     {
-                        ProblemTypeInstanceCounter ptItemCounter = _qualityAnalysisResultViewModel.ProblemTypeInstanceCounters.FirstOrDefault(c => c.Type == ProblemTypeIdentifier.TemplateSectionPresent);
+                        ProblemTypeInstanceCounter ptItemCounter = _qualityAnalysisResultViewModel.ProblemTypeInstanceCounters.FirstOrDefault(c => c.Type == ProblemTypeIdentifier.TemplateSection);
                         ptItemCounter.Count--;
                     }
                 }
@@ -1172,9 +1172,9 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
 
         private void ExecuteEarsSectionHighlightingCommand(Span span, string id)
         {
-            // EARS components are highlighted in the NonstandardWordPhrase problem color.
+            // EARS components are highlighted in the TemplateSection problem color.
             Dictionary<Color, IReadOnlyList<Span>> highlightSpans = new();
-            highlightSpans.Add(ProblemTypeDetails.GetDetailsForProblemType(ProblemTypeIdentifier.NonstandardWordPhrase).HighlightColor, new List<Span> { span });
+            highlightSpans.Add(ProblemTypeDetails.GetDetailsForProblemType(ProblemTypeIdentifier.TemplateSection).HighlightColor, new List<Span> { span });
             _highlighting.HighlightTriggerWordsAndPhraseInstances(id, highlightSpans);
         }
 

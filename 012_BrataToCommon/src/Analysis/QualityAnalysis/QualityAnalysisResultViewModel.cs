@@ -46,8 +46,8 @@ namespace BrataTo.Common.Analysis.QualityAnalysis
 
             _rewriteStyleOptions = new ObservableCollection<RewriteStyleOption>()
             {
-                new RewriteStyleOption(){ RewriteStyle= RewriteStyle.REFINEMENT},
-                new RewriteStyleOption(){RewriteStyle = RewriteStyle.REPHRASING}
+                new RewriteStyleOption(){ RewriteStyle= RewriteStyle.Default},
+                new RewriteStyleOption(){RewriteStyle = RewriteStyle.EARS}
             };
             // The first option, REFINEMENT, starts selected; going through the setter raises
             // PropertyChanged.

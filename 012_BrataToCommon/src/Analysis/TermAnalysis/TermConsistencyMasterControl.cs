@@ -311,7 +311,7 @@ namespace BrataTo.Common.Analysis.TermAnalysis
             Reload();
         }
 
-        NavigationLocation IQvsView.Location => NavigationLocation.Terms;
+        NavigationLocation IQvsView.Location => NavigationLocation.TermConsistency;
 
         /// <summary>
         /// Drops any previous selection each time the view is shown, then records the navigation.

@@ -138,7 +138,7 @@ namespace BrataTo.Common.Analysis.UnitAnalysis
         /// <summary>
         /// This is reported as the navigation target each time the view is updated.
         /// </summary>
-        BrataTo.Telemetry.NavigationLocation IQvsView.Location => BrataTo.Telemetry.NavigationLocation.Analysis_UnitConsistency;
+        BrataTo.Telemetry.NavigationLocation IQvsView.Location => BrataTo.Telemetry.NavigationLocation.UnitConsistency;
 
         void IQvsView.UpdateView()
         {

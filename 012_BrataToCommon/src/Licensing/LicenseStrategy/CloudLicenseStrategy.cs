@@ -21,10 +21,10 @@ namespace BrataTo.Common.Licensing.LicenseStrategy
             {
                 string refreshedToken = await _authenticator.RefreshTokenAsync();
                 // A null token means the refresh reached the server but no license was granted, so
-                // the cached license is replaced with NoLicense.
+                // the cached license is replaced with UNLICENSED.
                 if (refreshedToken == null)
                 {
-                    _currentLicense = new TokenizedLicenseInformation(LicenseState.NoLicense, null);
+                    _currentLicense = new TokenizedLicenseInformation(LicenseState.UNLICENSED, null);
                 }
                 else
                 {

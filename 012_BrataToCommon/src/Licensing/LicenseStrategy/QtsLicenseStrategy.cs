@@ -20,11 +20,11 @@ namespace BrataTo.Common.Licensing.LicenseStrategy
             try
             {
                 string refreshedToken = await _authenticator.RefreshTokenAsync();
-                // Unlike the cloud strategy, a refused refresh is reported as Invalid rather than
-                // NoLicense.
+                // Unlike the cloud strategy, a refused refresh is reported as INACTIVE rather than
+                // UNLICENSED.
                 if (refreshedToken == null)
                 {
-                    _currentLicense = new TokenizedLicenseInformation(LicenseState.Invalid, null);
+                    _currentLicense = new TokenizedLicenseInformation(LicenseState.INACTIVE, null);
                 }
                 else
                 {
