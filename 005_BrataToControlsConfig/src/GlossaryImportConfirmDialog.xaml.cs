@@ -26,6 +26,7 @@ namespace BrataTo.Controls.Config
             dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             // Blocks until a button hides the window; Result is read after ShowDialog returns.
             dialog.ShowDialog();
+            dialog.Close();
             return dialog.Result;
         }
         private void Cancel_Click(object sender, RoutedEventArgs e)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -64,7 +65,7 @@ namespace BrataTo.Controls.Config
                 // The validator needs the current entries to detect repeats, so it is given them
                 // whenever the DataContext changes.
                 var validator = (GlossaryTermValidator)Resources["GlossaryTermValidator"];
-                validator.GlossaryTerms = vm.GlossaryEntries;
+                validator.GlossaryTerms = new System.Collections.ObjectModel.ObservableCollection<GlossaryResourceModel>(vm.GlossaryEntries.Where(t => t.Id != ResourceModel.Id));
             }
         }
     }

@@ -132,7 +132,7 @@ namespace BrataTo.Controls.Config
                 else if (result == ImportConfirmResult.Export)
                 {
                     glossaryImportConfirmDialog.Close();
-                    model.ExportCommand.Execute(null);
+                    model.ExportCommand.Execute(model);
                     return;
                 }
             }

@@ -178,6 +178,10 @@ namespace BrataTo.Controls.Config.ViewModels
         {
             // clear all previous information
             _discardedDuplicates.Clear();
+            foreach (var duplicate in Duplicates)
+            {
+                duplicate.PropertyChanged -= Duplicate_PropertyChanged;
+            }
             Duplicates.Clear();
             DuplicatePhraseToResourcesMap.Clear();
 
@@ -223,8 +227,31 @@ namespace BrataTo.Controls.Config.ViewModels
                 Duplicates.Remove(soleResource);
             }
 
+            // The resolver's choices are followed from here on, so the flag stays current.
+            foreach (var duplicate in Duplicates)
+            {
+                duplicate.PropertyChanged += Duplicate_PropertyChanged;
+            }
+            UpdateAllDuplicatesResolved();
+
             // if there are any duplicates left, we did not succeed if auto import
             return Duplicates.Count > 0;
+        }
+
+        private void Duplicate_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(GlossaryResourceModel.IsRetained))
+            {
+                UpdateAllDuplicatesResolved();
+            }
+        }
+
+        /// <summary>
+        /// Resolved when every duplicated phrase keeps exactly one of its entries.
+        /// </summary>
+        private void UpdateAllDuplicatesResolved()
+        {
+            AllDuplicatesResolved = DuplicatePhraseToResourcesMap.Values.All(group => group.Count(term => term.IsRetained) == 1);
         }
 
         #region INotifyPropertyChanged Members

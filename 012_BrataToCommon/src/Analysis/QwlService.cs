@@ -307,7 +307,7 @@ namespace BrataTo.Common.Analysis
                         // gives round(2.499) = 2, so 180,000 ms, and 2,500 also gives 2 because
                         // 2.5 rounds to 2.
                         int timeout = 60000 + (int)Math.Round(numAnalyzedReqs / 1000.0) * 60000;
-                        await page.GoToAsync(htmlTempFilePath);
+                        await page.GoToAsync(new Uri(htmlTempFilePath).AbsoluteUri);
                         // The PDF is printed only after the page sets window.pagedPreviewComplete.
                         // If the timeout passes first, the wait throws and ends up as a
                         // PdfGenerationException.

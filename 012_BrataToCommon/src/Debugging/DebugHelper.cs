@@ -15,7 +15,7 @@ namespace BrataTo.Common.Debugging
     public static class DebugHelper
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void HandleUnknownException(Exception exception, ILog logger, [CallerMemberName] string callerName = "")
+        public static void HandleUnknownException(this Exception exception, ILog logger, [CallerMemberName] string callerName = "")
         {
             // Under the test platform, the error is rethrown before logging, telemetry or the
             // dialog.

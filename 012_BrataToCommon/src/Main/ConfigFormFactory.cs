@@ -15,7 +15,7 @@ namespace BrataTo.Common.Main
             var view = new ConfigurationOptionsView();
             var viewModel = ConfigurationReaderWriter.ReadViewModel(
                     configurationManager.SelectedConfiguration.ConfigData,
-                    Analysis.BrataToConfiguration.Default.ConfigData,
+                    BrataTo.Analysis.BrataToConfiguration.Default.ConfigData,
                     configurationManager.ExamplePhrases);
             viewModel.EarsEnabled = SystemSettings.Default.EarsEnabled;
             viewModel.CanEdit = configurationManager.HasConfigWritePermissions;

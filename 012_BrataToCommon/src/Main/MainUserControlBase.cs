@@ -132,7 +132,7 @@ namespace BrataTo.Common.Main {
             analyzedState.Add("UnitCountBefore", unitCountBefore);
             analyzedState.Add("SimilarityCountBefore", similarityCountBefore);
             analyzedState.Add("ExclusionPrefixedUsedCountBefore", exclusionPrefixedUsedCountBefore);
-            analyzedState.Add("SimilarityMatchingStrengthBefore", similarityCountBefore);
+            analyzedState.Add("SimilarityMatchingStrengthBefore", requirementSimilarityControl.GetMatchingStrengthPercentThreshold().ToString());
             analyzedState.Add("TermMatchingStrengthBefore", termMatchingStrengthBefore);
             analyzedState.Add("SecondsToComplete", secondsToComplete);
             return analyzedState;
@@ -296,6 +296,7 @@ namespace BrataTo.Common.Main {
             QvsRequirementsModel = requirementsModel ?? throw new ArgumentNullException(nameof(requirementsModel));
             // The handler is removed in MainUserControlBase_Disposed.
             QvsRequirementsModel.Edited += OnRequirementEdited;
+            Disposed += MainUserControlBase_Disposed;
             _markingControl = markingControl ?? throw new ArgumentNullException(nameof(markingControl));
             _selectionProvider = selectionProvider ?? throw new ArgumentNullException(nameof(selectionProvider));
             _highlighting = highlighting ?? throw new ArgumentNullException(nameof(highlighting));
@@ -305,7 +306,7 @@ namespace BrataTo.Common.Main {
             _qwlService = qwlService ?? throw new ArgumentNullException(nameof(qwlService));
             _busyScopeProvider = busyScopeProvider ?? throw new ArgumentNullException(nameof(busyScopeProvider));
             _wasDocSavedAtAnalysisTime = _requirementsSaveStateService.IsDocumentSaved();
-            _documentProperties = documentProperties ?? throw new ArgumentNullException(nameof(_documentProperties));
+            _documentProperties = documentProperties ?? throw new ArgumentNullException(nameof(documentProperties));
             _snapshotEnabledStateService = snapshotEnabledStateservice ?? throw new ArgumentNullException(nameof(snapshotEnabledStateservice));
             _requirementTextReplacer = requirementTextReplacer;
             _snapshotClient = snapshotClient;

@@ -1,4 +1,3 @@
-using BrataTo.Controls.Helpers;
 using System;
 using System.Drawing;
 using System.Resources;

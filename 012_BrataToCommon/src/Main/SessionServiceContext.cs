@@ -3,7 +3,6 @@ using Microsoft.Extensions.DependencyInjection;
 using BrataTo.Common.Analysis.Snapshots;
 using BrataTo.Common.Configuration.Permissions;
 using BrataTo.Common.Licensing;
-using BrataTo.Common.SharedState;
 using BrataTo.Common.Telemetry;
 using BrataTo.Common.Telemetry.Cloud;
 using BrataTo.Common.Utils;
@@ -90,13 +89,13 @@ namespace BrataTo.Common.Main
                 // A payload is sent once 20 events are queued, with at most 500 events per
                 // payload. No debounce window is applied to navigation events.
                 _navigationTelemetryBatcher = new CloudTelemetryEventBatcher(
-                    sendAsync: async (payload) =>
+                    async (payload) =>
                     {
                         await cloudTelemetryService.PostTelemetryAsync(payload);
                     },
-                    flushThreshold: 20,
-                    navigationDebounceWindow: null,
-                    maxEventsPerPayload: 500);
+                    20,
+                    null,
+                    500);
 
                 // Routes the global navigation events into this session's batcher. Dispose resets
                 // the poster to null.

@@ -4,7 +4,6 @@ using BrataTo.Common.Configuration.Authentication;
 using BrataTo.Common.Configuration.Forms;
 using BrataTo.Common.Configuration.Permissions;
 using BrataTo.Common.Licensing;
-using BrataTo.Common.SharedState;
 using BrataTo.Common.Telemetry.Cloud;
 using BrataTo.Controls.WpfControls;
 using BrataTo.Core;
@@ -154,7 +153,7 @@ namespace BrataTo.Common.Main
                 {
                     _logger.Error(ex.Message);
                 }
-                else if (ex is Auth.AuthCancelledException)
+                else if (ex is BrataTo.Auth.AuthCancelledException)
                 {
                     _logger.Error("User canceled authentication");
                 }
@@ -228,7 +227,6 @@ namespace BrataTo.Common.Main
                     rewriteSettingsService = new RewriteSettingsService(httpClientManager);
                     rewriteService = new RewriteService(httpClientManager, rewriteSettingsService);
 
-                    rewriteSettingsService = new RewriteSettingsService(httpClientManager);
                     await rewriteSettingsService.GetRewriteSettingsAsync();
                 }
 

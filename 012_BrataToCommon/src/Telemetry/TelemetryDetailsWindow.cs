@@ -24,7 +24,7 @@ namespace BrataTo.Common.Telemetry
         internal static void ShowModal(string logFileDirectory, System.Windows.Forms.IWin32Window owner = null)
         {
             TelemetryDetailsWindow window = new TelemetryDetailsWindow(logFileDirectory);
-            Controls.HostWindowProvider.CenterOnHost(window, owner);
+            BrataTo.Controls.HostWindowProvider.CenterOnHost(window, owner);
             window.ShowDialog();
         }
 

@@ -29,7 +29,7 @@ namespace BrataTo.Common.Telemetry
         private void LinkDetails_Click(object sender, RoutedEventArgs e)
         {
             BrataTo.Core.GlobalSyncContext.EnsureContext();
-            TelemetryDetailsDialog.ShowDetails(_loggingPath, Controls.HostWindowProvider.AsOwner(this));
+            TelemetryDetailsDialog.ShowDetails(_loggingPath, BrataTo.Controls.HostWindowProvider.AsOwner(this));
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace BrataTo.Common.Telemetry
         private void DownloadLabel_Click(object sender, RoutedEventArgs e)
         {
             BrataTo.Core.GlobalSyncContext.EnsureContext();
-            this._downloadTelemetry(Controls.HostWindowProvider.AsOwner(this));
+            this._downloadTelemetry(BrataTo.Controls.HostWindowProvider.AsOwner(this));
         }
     }
 }

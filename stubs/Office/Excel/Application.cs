@@ -23,6 +23,7 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public Workbooks Workbooks { get; }
+        public string Version => "16.0";
         public bool ScreenUpdating { get; set; } = true;
         public bool Interactive { get; set; } = true;
         public bool DisplayAlerts { get; set; } = true;

@@ -319,9 +319,18 @@ namespace Microsoft.Office.Interop.Excel
             get => Mixed.Of(_range.CellsForRead().Select(c => c.Interior ?? 16777215d));
             set
             {
-                foreach (var c in _range.CellsForWrite()) { c.Interior = Convert.ToDouble((object)value); c.InteriorIndex = 0; }
+                foreach (var c in _range.CellsForWrite()) { c.Interior = Convert.ToDouble((object)value); c.InteriorIndex = PaletteIndex((int)c.Interior); }
                 _range.Touched();
             }
+        }
+
+        private static readonly int[] Palette = { 0x000000, 0xFFFFFF, 0x0000FF, 0x00FF00, 0xFF0000, 0x00FFFF, 0xFF00FF, 0xFFFF00 };
+
+        /// <summary>The 1-based index of the nearest of Excel's first palette colours (BGR), as ColorIndex reports a fill.</summary>
+        private static int PaletteIndex(int bgr)
+        {
+            int Dist(int p) => Enumerable.Range(0, 3).Sum(i => { int d = ((bgr >> (8 * i)) & 0xFF) - ((p >> (8 * i)) & 0xFF); return d * d; });
+            return Array.IndexOf(Palette, Palette.OrderBy(Dist).First()) + 1;
         }
 
         public dynamic ColorIndex

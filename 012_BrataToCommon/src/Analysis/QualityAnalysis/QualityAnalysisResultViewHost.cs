@@ -254,10 +254,10 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
                 // documentId as the session info.
                 _rewriteTelemetryBatcher = new CloudTelemetryEventBatcher(
                     async payload => { await _cloudTelemetryService.PostTelemetryAsync(payload); },
-                    userEventBatchSize: 20,
-                    throttleWindow: null,
-                    throttleWindowMs: 500,
-                    sessionInfo: documentId
+                    batchSize: 20,
+                    flushInterval: null,
+                    maxQueue: 500,
+                    documentId: documentId
                 );
             }
 
@@ -822,13 +822,14 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
 
         /// <summary>
         /// Adds each problem to the counter of its type, and adds at most 1 per requirement to
-        /// TemplateSectionPresent however many template problems it has. Counts are only
-        /// incremented here; nothing in this method resets them first.
+        /// TemplateSectionPresent however many template problems it has. The counts are reset
+        /// first, so a rerun does not add to the previous run's counts.
         /// </summary>
         public void UpdateProblemTypeCounters()
         {
             try
             {
+                foreach (ProblemTypeInstanceCounter counter in _qualityAnalysisResultViewModel.ProblemTypeInstanceCounters) counter.Count = 0;
                 foreach (AnalyzedRequirement ar in _analysisResultManager.AnalysisResults.AnalyzedRequirements)
                 {
                     foreach (Problem problem in ar.Problems)
@@ -873,7 +874,7 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
 
         /// <summary>
         /// Complete results refresh each bound requirement's sort priority before display.
-        /// NotStarted throws, and any other status shows the error control.
+        /// Analyzing throws, and any other status shows the error control.
         /// </summary>
         public void ShowAnalysisResults(AnalysisResults analysisResults)
         {
@@ -883,13 +884,13 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
             {
                 foreach (AnalyzedRequirement req in analysisResults.AnalyzedRequirements)
                 {
-                    BoundRequirement boundReq = _qvsRequirementsModel.GetRequirement(req.Requirement.OfficeId);
+                    DocumentRequirement boundReq = _qvsRequirementsModel.GetRequirement(req.Requirement.OfficeId);
                     // Used for sorting - Updated as Requirements change (i.e. Text and/or Score).
                     boundReq.UpdateSortPriority();
                 }
                 ShowResults(analysisResults);
             }
-            else if (analysisResults.QualityProgressStatus == ProgressStatus.NotStarted)
+            else if (analysisResults.QualityProgressStatus == ProgressStatus.Analyzing)
             {
                 throw new InvalidOperationException("Should not still be analyzing.");
             }
@@ -918,6 +919,7 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
         {
             SetErrorState(false);
             SetLastAnalyzedDateTime(analysisResults.TimeOfAnalysis);
+            _viewCount = analysisResults.AnalyzedRequirements.Count;
             UpdateProblemTypeCounters();
             _qualityAnalysisResultView.OverallScore = analysisResults.OverallScore;
             _qualityAnalysisResultView.OverallScoreBinIndex = analysisResults.OverallScoreBinIndex;

@@ -1,4 +1,3 @@
-using SELDENO.Product;
 using BrataTo.Analysis;
 using BrataTo.Common.Licensing;
 using BrataTo.IdentityManagement;

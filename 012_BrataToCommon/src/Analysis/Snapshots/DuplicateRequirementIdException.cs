@@ -24,10 +24,10 @@ namespace BrataTo.Common.Analysis.Snapshots
         public IReadOnlyList<string> DuplicateIds { get; } = new ReadOnlyCollection<string>(new List<string>());
 
         /// <summary>
-        /// Private so the ID list and the message are always built together; the ID list is kept as
+        /// Internal (for the payload factory) so the ID list and the message are always built together; the ID list is kept as
         /// given, with no copy or sort.
         /// </summary>
-        private DuplicateRequirementIdException(List<string> duplicateIds) : base(BuildMessage(duplicateIds))
+        internal DuplicateRequirementIdException(List<string> duplicateIds) : base(BuildMessage(duplicateIds))
         {
             DuplicateIds = new ReadOnlyCollection<string>(duplicateIds);
         }

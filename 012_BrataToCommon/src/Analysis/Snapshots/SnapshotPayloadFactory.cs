@@ -40,6 +40,7 @@ namespace BrataTo.Common.Analysis.Snapshots
                 AnalysisDate = analysisResultMgr.AnalysisResults.TimeOfAnalysis.ToUniversalTime(),
                 AnalyzedRequirements = analysisResultMgr.AnalysisResults.AnalyzedRequirements.ToList(),
                 WarningCount = analysisResultMgr.AnalysisResults.WarningCount,
+                CurrentTermMatchingStrength = analysisResultMgr.AnalysisResults.CurrentTermMatchingStrength,
                 ReportClient = qvsDoc.ReportClientName,
                 FoundUnits = analysisResultMgr.AnalysisResults.FoundUnits,
                 FoundTerms = analysisResultMgr.AnalysisResults.Terms,
@@ -95,6 +96,7 @@ namespace BrataTo.Common.Analysis.Snapshots
             // Guard the service's payload-level uniqueness requirement: a different requirement
             // may not reuse another requirement's display ID. Fail early with the offending list.
             var duplicateIds = snapshotData.AnalyzedRequirements
+                .Where(ar => !string.IsNullOrEmpty(ar.Requirement.DisplayId))
                 .GroupBy(ar => ar.Requirement.DisplayId, StringComparer.Ordinal)
                 .Where(group => group.Count() > 1)
                 .Select(group => group.Key)
@@ -111,6 +113,7 @@ namespace BrataTo.Common.Analysis.Snapshots
             // the factory closure can look up the requirement's dequoted text by display ID.
             // ToSnapshotModel leaves the prop empty for null/missing displayIds (allowed).
             var requirementTextLookup = snapshotData.AnalyzedRequirements
+                .Where(ar => !string.IsNullOrEmpty(ar.Requirement.DisplayId))
                 .ToDictionary(ar => ar.Requirement.DisplayId, ar => ar.RequirementText);
 
             // Units is null when FoundUnits is null, not an empty list.

@@ -6,8 +6,6 @@ using log4net;
 using Microsoft.Office.Tools;
 using BrataTo.Analysis;
 using BrataTo.Analysis.Terms;
-using BrataTo.Common.ApplicationEvents;
-using BrataTo.Common.Consistency.TermMatching;
 using BrataTo.Common.Debugging;
 using BrataTo.Common.Events;
 using BrataTo.Common.Extensions;
@@ -15,7 +13,6 @@ using BrataTo.Common.Main;
 using BrataTo.Common.Model;
 using BrataTo.Common.RequirementMarking;
 using BrataTo.Telemetry;
-using static BrataTo.Common.Events.TermSelectedCause;
 
 namespace BrataTo.Common.Analysis.TermAnalysis
 {
@@ -23,6 +20,7 @@ namespace BrataTo.Common.Analysis.TermAnalysis
     {
 
         private TermDefinitionControl _termDefinitionControl;
+        private CustomTaskPane _termDefinitionTaskPane;
         List<TermResultTermRow> _termResultParentRows;
 
         private static readonly ILog _logger = LogManager.GetLogger(typeof(TermConsistencyControl));

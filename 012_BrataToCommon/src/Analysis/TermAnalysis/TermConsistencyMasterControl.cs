@@ -27,6 +27,7 @@ namespace BrataTo.Common.Analysis.TermAnalysis
         private static readonly ILog _logger = LogManager.GetLogger(typeof(TermConsistencyMasterControl));
 
         private TermDefinitionControl _termDefinitionControl;
+        private CustomTaskPane _termDefinitionTaskPane;
 
         private enum TermsConsistencyColumn
         {
@@ -521,7 +522,7 @@ namespace BrataTo.Common.Analysis.TermAnalysis
             .Where(x => x.Visible)
             .Count()
             .ToString(),
-            ["MinSimilarityThreshold"] = ((int)(_termResultParentRows[1]?.MinimumSimilarityScore * 100)).ToString(),
+            ["MinSimilarityThreshold"] = ((int)(_termResultParentRows[0]?.MinimumSimilarityScore * 100)).ToString(),
             ["HighestMatchedPercentColumSortDirection"] = highestMatchedPercentColumnHeader.SortDirection.ToString(),
             ["NumberOfRequirementsColumnSortDirection"] = NumberOfRequirementsColumnHeader.SortDirection.ToString(),
             ["NumberOfSimilarTermsColumnSortDirection"] = numberOfSimilarTermsColumnHeader.SortDirection.ToString(),

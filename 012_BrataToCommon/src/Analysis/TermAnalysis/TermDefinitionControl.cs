@@ -166,7 +166,7 @@ namespace BrataTo.Common.Analysis.TermAnalysis
             tblTextBox = new TableLayoutPanel();
             definitionRichTextBox = new RichTextBox();
             tblFooter = new TableLayoutPanel();
-            btnSave = new Controls.QVSFooterButton();
+            btnSave = new BrataTo.Controls.QVSFooterButton();
             tblContent.SuspendLayout();
             tblTextBox.SuspendLayout();
             tblFooter.SuspendLayout();
@@ -277,7 +277,7 @@ namespace BrataTo.Common.Analysis.TermAnalysis
         private TableLayoutPanel tblContent;
         private TableLayoutPanel tblTextBox;
         private TableLayoutPanel tblFooter;
-        private Controls.QVSFooterButton btnSave;
+        private BrataTo.Controls.QVSFooterButton btnSave;
         private RichTextBox definitionRichTextBox;
     }
 }

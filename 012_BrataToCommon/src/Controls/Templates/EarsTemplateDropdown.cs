@@ -86,7 +86,7 @@ namespace BrataTo.Common.Controls.Templates
         /// </summary>
         private void ContextMenu_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (LogicalTreeHelper.GetParent((DependencyObject)e.OriginalSource) == ContextMenu)
+            if (LogicalTreeHelper.GetParent((DependencyObject)e.OriginalSource) == _contextMenu)
             {
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal,
                     new DispatcherOperationCallback(unused =>
@@ -102,7 +102,7 @@ namespace BrataTo.Common.Controls.Templates
 
         private void ContextMenu_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (LogicalTreeHelper.GetParent((DependencyObject)e.OriginalSource) == ContextMenu)
+            if (LogicalTreeHelper.GetParent((DependencyObject)e.OriginalSource) == _contextMenu)
             {
                 // Ends the nested frame, letting the pushed callback return.
                 _frame.Continue = false;  // dispatcher is exited.

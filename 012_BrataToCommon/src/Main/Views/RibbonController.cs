@@ -7,7 +7,6 @@ using BrataTo.Common.Model;
 using BrataTo.Common.CommonComponents;
 using BrataTo.Controls;
 using System.Threading.Tasks;
-using BrataTo.Common.Taxonomy;
 using BrataTo.Common.Configuration;
 using BrataTo.Common.Licensing;
 using BrataTo.Common.Licensing.LicenseStrategy;
@@ -197,7 +196,7 @@ namespace BrataTo.Common.Main.Views
         /// </summary>
         public void EarsButtonPressed()
         {
-            _isEarsButtonPressed = false;
+            _isEarsButtonPressed = true;
             _ribbon.Refresh();
 
             // The template menu is owned by this document's window. Its Closed event resets the

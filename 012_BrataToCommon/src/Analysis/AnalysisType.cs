@@ -1,0 +1,9 @@
+namespace BrataTo.Common.Analysis
+{
+    public enum AnalysisType
+    {
+        Quality,
+        Consistency,
+        Similarity
+    }
+}

@@ -1,0 +1,8 @@
+namespace BrataTo.Common.Main
+{
+    public enum OfficeAppType
+    {
+        Word,
+        Excel
+    }
+}
