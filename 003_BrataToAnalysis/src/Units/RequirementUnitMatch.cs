@@ -48,11 +48,11 @@ namespace BrataTo.Analysis.Units
             {
                 UnitMatches = this.UnitMatches.Select(triggerWord =>
                     {
-                        // Text is looked up by DisplayId, not RequirementId, once per trigger
-                        // word. A span outside that text throws ArgumentOutOfRangeException from
-                        // Span.GetText.
+                        // Text is looked up by OfficeId, which every requirement has, once per
+                        // trigger word. A span outside that text throws ArgumentOutOfRangeException
+                        // from Span.GetText.
                         var span = triggerWord.Span;
-                        return new TriggerWord(span.GetText(getRequirementText(DisplayId)), span);
+                        return new TriggerWord(span.GetText(getRequirementText(OfficeId)), span);
                     }).ToList()
             };
         }

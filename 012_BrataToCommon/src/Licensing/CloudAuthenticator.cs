@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using BrataTo.Auth;
 using BrataTo.Common.Auth;
@@ -80,6 +82,11 @@ namespace BrataTo.Common.Licensing
             catch (AuthCancelledException)
             {
                 throw;
+            }
+            catch (HttpRequestException ex) when (ex.InnerException is WebException offline)
+            {
+                // Unreachable server: the strategy falls back to the stored licence.
+                throw offline;
             }
             catch (Exception ex)
             {

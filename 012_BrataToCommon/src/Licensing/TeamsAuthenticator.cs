@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using BrataTo.Auth;
@@ -70,6 +72,11 @@ namespace BrataTo.Common.Licensing
                         }
                     }
                 }
+            }
+            catch (HttpRequestException ex) when (ex.InnerException is WebException offline)
+            {
+                // Unreachable server: the strategy falls back to the stored licence.
+                throw offline;
             }
             catch (Exception ex) when (ex is AuthenticationException || ex is TokenInvalidException || ex is QTSReEnterCredentialException || ex is LicensePoolException)
             {

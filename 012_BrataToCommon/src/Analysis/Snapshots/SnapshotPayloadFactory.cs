@@ -110,11 +110,9 @@ namespace BrataTo.Common.Analysis.Snapshots
             }
 
             // Sidecar for FoundUnit.RequirementText fill-up: built before the FoundUnit map so
-            // the factory closure can look up the requirement's dequoted text by display ID.
-            // ToSnapshotModel leaves the prop empty for null/missing displayIds (allowed).
+            // the factory closure can look up the requirement's dequoted text by its OfficeId.
             var requirementTextLookup = snapshotData.AnalyzedRequirements
-                .Where(ar => !string.IsNullOrEmpty(ar.Requirement.DisplayId))
-                .ToDictionary(ar => ar.Requirement.DisplayId, ar => ar.RequirementText);
+                .ToDictionary(ar => ar.Requirement.OfficeId, ar => ar.RequirementText);
 
             // Units is null when FoundUnits is null, not an empty list.
             var data = new SnapshotAnalysisData
@@ -122,8 +120,8 @@ namespace BrataTo.Common.Analysis.Snapshots
                 Quality = snapshotData.AnalyzedRequirements,
                 Terms = snapshotData.FoundTerms,
                 Units = snapshotData.FoundUnits?
-                    .Select(foundUnit => foundUnit.ToSnapshotModel(displayId =>
-                        requirementTextLookup.TryGetValue(displayId, out var text) ? text : string.Empty))
+                    .Select(foundUnit => foundUnit.ToSnapshotModel(officeId =>
+                        requirementTextLookup.TryGetValue(officeId, out var text) ? text : string.Empty))
                     .ToList(),
                 TermConsistencyStrength = new TermConsistencyStrengthRange
                 {
