@@ -62,11 +62,11 @@ namespace BrataTo.Licensing
                     _logger.Error("Error parsing JWT", x);
                     JwtSecurityToken = null;
                 }
+            }
 
-                if (!IsLicenseActive)
-                {
-                    ErrorMessage = errorMessage;
-                }
+            if (!IsLicenseActive)
+            {
+                ErrorMessage = errorMessage;
             }
         }
 

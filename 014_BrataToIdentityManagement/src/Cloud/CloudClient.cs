@@ -118,8 +118,7 @@ public class CloudClient : ServerClient, IConfigurationUpdateService
         using (var request = MakeRequest(endpoint, HttpMethod.Post, MakeAuthParameters(), configuration.ConfigData))
         using (var response = await SendHttpRequestAsync(request).ConfigureAwait(false))
         {
-            // Reached only if the status counts as success; a 409 is not a success status, so
-            // TranslateAndThrowIfErrorAsync throws first, through its default case.
+            // TranslateAndThrowIfErrorAsync passes a 409 through, so it is refused here.
             if (response.StatusCode == HttpStatusCode.Conflict)
                 throw new ReadOnlyException("Read only configuration");
             using (var stream = await response.Content.ReadAsStreamAsync().ConfigureAwait(false))
@@ -402,6 +401,10 @@ public class CloudClient : ServerClient, IConfigurationUpdateService
                         HttpClientManager.s_serializerOptions);
                     throw new AuthorizationException(error.Detail);
                 }
+            // A conflict is the caller's to translate (read-only configuration).
+            case HttpStatusCode.Conflict:
+                return;
+
             case HttpStatusCode.NotFound:
                 throw new AuthorizationException("We were unable to reach the requested resource. If this persists please contact support for assistance.");
 

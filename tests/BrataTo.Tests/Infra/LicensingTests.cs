@@ -41,8 +41,8 @@ public class LicensingTests
     [InlineData("not-a-jwt")]
     public void MissingOrUnreadableTokenIsUnlicensed(string jwt)
     {
-        var licence = new TokenizedLicenseInformation(jwt);
-        Assert.Equal((LicenseState.UNLICENSED, false, null, 0, null), (licence.CurrentState, licence.Permissions.HasConfigurationReadPermission, licence.Username, licence.AccessGroups.Count, licence.MakeExpirationDateString()));
+        var licence = new TokenizedLicenseInformation(jwt, "offline");
+        Assert.Equal((LicenseState.UNLICENSED, false, null, 0, null, "offline"), (licence.CurrentState, licence.Permissions.HasConfigurationReadPermission, licence.Username, licence.AccessGroups.Count, licence.MakeExpirationDateString(), licence.ErrorMessage));
     }
 
     [Theory]

@@ -81,8 +81,7 @@ namespace BrataTo.Tests.Session
             var saved = await cloud.SaveConfigurationWithAccessGroupsAsync(Config(name, _server.Schema), groups);
             Assert.Contains(await cloud.GetConfigurationSummariesAsync(), s => s.ConfigurationId == saved.ConfigurationId && s.ConfigurationName == name);
             Assert.Equal(name, (await cloud.GetConfigurationAsync(saved.ConfigurationId)).ConfigurationName);
-            var conflict = await Assert.ThrowsAsync<AuthorizationException>(() => cloud.SaveConfigurationAsync(Config(name, _server.Schema, Guid.NewGuid().ToString())));
-            Assert.Equal("Unable to contact BrataTo Cloud server, please try again in a few moments.", conflict.Message);
+            await Assert.ThrowsAsync<System.Data.ReadOnlyException>(() => cloud.SaveConfigurationAsync(Config(name, _server.Schema, Guid.NewGuid().ToString())));
 
             Assert.True(await cloud.DeleteConfigurationAsync(saved.ConfigurationId));
             var gone = await Assert.ThrowsAsync<AuthorizationException>(() => cloud.GetConfigurationAsync(saved.ConfigurationId));
