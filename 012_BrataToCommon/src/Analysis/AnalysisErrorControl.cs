@@ -18,10 +18,21 @@ namespace BrataTo.Common.Analysis
 
         private Action rerunAnalysisAction;
         private string analysisType;
+        private readonly string outcome;
 
-        public AnalysisErrorControl()
+        public AnalysisErrorControl() : this("Analysis Error", "could not be completed")
         {
+        }
+
+        /// <summary>
+        /// For a control of the same look that tells another outcome of the analysis.
+        /// </summary>
+        protected AnalysisErrorControl(string caption, string outcome)
+        {
+            this.outcome = outcome;
             InitializeComponent();
+            analysisErrorCaptionLabel.Text = caption;
+            analysisErrorMessageLabel.Text = $"The analysis {outcome}.";
         }
 
         /// <summary>
@@ -33,7 +44,7 @@ namespace BrataTo.Common.Analysis
             set
             {
                 analysisType = value;
-                analysisErrorMessageLabel.Text = $"The {value} analysis could not be completed.";
+                analysisErrorMessageLabel.Text = $"The {value} analysis {outcome}.";
             }
         }
 
@@ -77,14 +88,12 @@ namespace BrataTo.Common.Analysis
             analysisErrorCaptionLabel.ForeColor = Color.FromArgb(251, 64, 0);
             analysisErrorCaptionLabel.Location = new Point(37, 52);
             analysisErrorCaptionLabel.Name = "analysisErrorCaptionLabel";
-            analysisErrorCaptionLabel.Text = "Analysis Error";
             // analysisErrorMessageLabel
             analysisErrorMessageLabel.AutoSize = true;
             analysisErrorMessageLabel.Font = new Font("Segoe UI", 9.75F);
             analysisErrorMessageLabel.Location = new Point(39, 87);
             analysisErrorMessageLabel.MaximumSize = new Size(500, 0);
             analysisErrorMessageLabel.Name = "analysisErrorMessageLabel";
-            analysisErrorMessageLabel.Text = "The analysis could not be completed.";
             // RerunAnalysisButton
             RerunAnalysisButton.AutoSize = true;
             RerunAnalysisButton.BackColor = Color.FromArgb(50, 97, 165);
@@ -101,7 +110,7 @@ namespace BrataTo.Common.Analysis
             Controls.Add(analysisErrorCaptionLabel);
             Controls.Add(analysisErrorMessageLabel);
             Controls.Add(RerunAnalysisButton);
-            Name = "AnalysisErrorControl";
+            Name = GetType().Name;
             Size = new Size(692, 300);
             ResumeLayout(false);
             PerformLayout();
