@@ -14,7 +14,7 @@ namespace BrataTo.Controls
         /// Makes the host window the owner of the WPF window and centres it there; without an
         /// owner the window is centred on the screen.
         /// </summary>
-        public static void CenterOnHost(Window window, IWin32Window owner)
+        public static void CenterOnHost(this Window window, IWin32Window owner)
         {
             if (owner != null && owner.Handle != IntPtr.Zero)
             {

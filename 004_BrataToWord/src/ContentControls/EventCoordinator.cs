@@ -12,7 +12,11 @@ namespace BrataTo.Word.ContentControls
     {
         UserRequest,
         UndoRedoInWord,
-        DeleteCutInWord
+        DeleteCutInWord,
+        UserDelete,
+        ContentControlBeingDeleted,
+        ContentControlRemoved,
+        ContentControlCutBetween
     }
 
     internal enum AddEventReason

@@ -293,7 +293,7 @@ namespace BrataTo.Word.ContentControls
             var hostControl = (RichTextContentControl)sender;
             // Once the host control is disposed it is dropped from tracking and its handlers are
             // detached.
-            if (_trackedControls.Remove(hostControl.ID))
+            if (_trackedControls.ContainsKey(hostControl.ID))
             {
                 UnbindRichText(hostControl);
             }

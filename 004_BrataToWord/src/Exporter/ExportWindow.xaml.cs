@@ -99,7 +99,7 @@ namespace BrataTo.Word.Exporter
             // ToArray materialises the list once, so Any and Count do not walk the COM collection
             // again.
             return doc.ContentControls.Cast<ContentControl>()
-                .Where(c => ContentControlType.IsMarkedRequirement(c.Tag)).Select(RequirementControlTextExtractor.Extract)
+                .Where(c => ContentControlType.IsMarkedRequirement(c.Tag)).Select(RequirementControlTextExtractor.Extract).Where(t => t != null)
                 .ToArray();
         }
 

@@ -12,7 +12,6 @@ using BrataTo.Common.Controls.Similarity;
 using BrataTo.Common.Main;
 using BrataTo.Common.Main.Views;
 using BrataTo.Common.Main.Views.MainScreen;
-using BrataTo.Common.Main.Views.Tiles;
 using BrataTo.Common.Model;
 using BrataTo.Common.BrataToDocument;
 using BrataTo.Common.RequirementMarking;

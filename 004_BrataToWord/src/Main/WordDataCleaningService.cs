@@ -2,6 +2,7 @@ using BrataTo.Common.Utils;
 using BrataTo.Word.ContentControls;
 using BrataTo.Common.Main;
 using System;
+using System.Linq;
 
 namespace BrataTo.Word.Main
 {
@@ -41,7 +42,7 @@ namespace BrataTo.Word.Main
                 RequirementIdCounter.CleanReqIdCounterData(doc.CustomDocumentProperties);
             }
 
-            foreach (Word.ContentControl cc in doc.ContentControls)
+            foreach (Word.ContentControl cc in doc.ContentControls.Cast<Word.ContentControl>().ToList())
             {
                 // Only content controls the add-in recognises are deleted; passing false to Delete
                 // removes the control without deleting its contents.

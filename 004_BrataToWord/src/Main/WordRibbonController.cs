@@ -20,6 +20,8 @@ namespace BrataTo.Word.Main
     private readonly WordDocumentServiceContext _documentServiceContext;
     private readonly WordWindowServiceContext _windowServiceContext;
     private readonly DocumentViewService _viewService;
+    private readonly Microsoft.Office.Tools.Word.Document _document;
+    private readonly RequirementsModel<WordRequirementBinding> _model;
 
     /// <summary>
     /// Initialize the Word ribbon controller.

@@ -32,6 +32,32 @@ namespace BrataTo.Word.RequirementMarking
 		/// <inheritdoc/>
 		public event EventHandler OptionsChanged;
 
+		public WordMarkingOptionProvider(Window window, IReadOnlyList<IWordMarkingOption> markingOptions, System.Windows.Forms.IWin32Window owningWindow, RequirementBindingManager bindingManager)
+		{
+			_window = window ?? throw new ArgumentNullException(nameof(window));
+			_markingOptions = markingOptions ?? throw new ArgumentNullException(nameof(markingOptions));
+			_owningWindow = owningWindow;
+			_bindingManager = bindingManager ?? throw new ArgumentNullException(nameof(bindingManager));
+			_application = window.Application;
+			_markingOptionsEnabled = new bool[markingOptions.Count];
+
+			_application.WindowSelectionChange += Application_WindowSelectionChange;
+			_bindingManager.RequirementBindingAfterAdd += BindingManager_RequirementBindingAfterAdd;
+			_bindingManager.RequirementBindingAfterDelete += BindingManager_RequirementBindingAfterDelete;
+			RefreshSelectionOptions(_window.Selection);
+		}
+
+		public void Dispose()
+		{
+			if (!_disposedValue)
+			{
+				_application.WindowSelectionChange -= Application_WindowSelectionChange;
+				_bindingManager.RequirementBindingAfterAdd -= BindingManager_RequirementBindingAfterAdd;
+				_bindingManager.RequirementBindingAfterDelete -= BindingManager_RequirementBindingAfterDelete;
+				_disposedValue = true;
+			}
+		}
+
 		#region Event Handlers
 		/// <summary>
 		/// Handles requirements being added to the document.

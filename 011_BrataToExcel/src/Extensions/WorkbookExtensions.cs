@@ -40,7 +40,7 @@ namespace BrataTo.Excel.Extensions
             finally
             {
                 // Release the COM object to avoid memory leaks
-                if (xmlValuesPart != null) System.Runtime.InteropServices.Marshal.ReleaseComObject(xmlValuesPart);
+                if (xmlValuesPart != null) BrataTo.Common.Utils.ComUtils.ReleaseComObjects(xmlValuesPart);
             }
         }
 

@@ -50,7 +50,7 @@ namespace BrataTo.Excel.Main
                 SheetBinding.CleanIdColumnData(ws);
             NameBindingManager.CleanNamedRangePropertyData(wb);
             // Only names marked as requirements are deleted; other workbook names stay.
-            foreach (Name name in wb.Names)
+            foreach (Name name in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Cast<Name>(wb.Names)))
                 if (name.IsRequirement())
                     name.Delete();
         }

@@ -4,7 +4,6 @@ using BrataTo.Common.Main.Views;
 using BrataTo.Common.Model;
 using BrataTo.Core;
 using BrataTo.Excel.NamedRanges;
-using BrataTo.Core.Configuration;
 
 namespace BrataTo.Excel.Main
 {

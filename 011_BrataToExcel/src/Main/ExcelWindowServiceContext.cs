@@ -12,6 +12,7 @@ using BrataTo.Common.Analysis.TermAnalysis;
 using BrataTo.Common.Analysis.Snapshots;
 using BrataTo.Common.Controls.Similarity;
 using BrataTo.Common.Main;
+using BrataTo.Common.Main.Views;
 using BrataTo.Common.Main.Views.MainScreen;
 
 using BrataTo.Excel.NamedRanges;

@@ -10,7 +10,7 @@ using System.Windows.Forms;
 
 namespace BrataTo.Excel.NamedRanges
 {
-    internal sealed class ExcelSelectionProvider : IRequirementSelectionProvider, IRequirementTextReplacer
+    internal sealed class ExcelSelectionProvider : IRequirementSelectionProvider, IRequirementTextReplacer, IDisposable
     {
 
         public Requirement Selection => _selection;
@@ -24,6 +24,22 @@ namespace BrataTo.Excel.NamedRanges
         private Requirement _selection;
         private Requirement _lastSelection;
         private bool _disposedValue;
+
+        public ExcelSelectionProvider(Window window, Workbook workbook, NameBindingManager bindingManager)
+        {
+            _window = window ?? throw new ArgumentNullException(nameof(window));
+            _workbook = workbook ?? throw new ArgumentNullException(nameof(workbook));
+            _bindingManager = bindingManager ?? throw new ArgumentNullException(nameof(bindingManager));
+            _workbook.SheetSelectionChange += Workbook_SheetSelectionChange;
+        }
+
+        public void Dispose()
+        {
+            if (_disposedValue)
+                return;
+            _disposedValue = true;
+            _workbook.SheetSelectionChange -= Workbook_SheetSelectionChange;
+        }
 
         /// <summary>
         /// Reacts only when the application's active window is this provider's window and someone

@@ -50,6 +50,7 @@ namespace BrataTo.Excel.NamedRanges
                         null
                     );
                 }
+                return;
             }
 
             // Cells in the sheet's ID column are neither marked nor highlighted.

@@ -55,9 +55,9 @@ namespace BrataTo.Excel.NamedRanges
             // bits and can sort out of place. Example: sheet 2, row 5, column 3 gives
             // 0x2_0005_0003.
             Requirement.SortPriority =
-                ((long)referNameRange.Worksheet.Index << 32) & 0x0_FFFF_0000_0000 |
-                ((long)referNameRange.Row << 16) & 0x0_0000_FFFF_0000 |
-                ((long)referNameRange.Column) & 0x0_0000_0000_FFFF;
+                ((long)referNameRange.Worksheet.Index << 36) & 0x0_FFFF_F000_0000_0 |
+                ((long)referNameRange.Row << 15) & 0x0_0000_FFFF_F800_0 |
+                ((long)referNameRange.Column) & 0x0_0000_0000_7FFF;
         }
         public override long SortPriority => Requirement.SortPriority;
 
@@ -89,7 +89,7 @@ namespace BrataTo.Excel.NamedRanges
                 _initialColorIsCaptured = true;
             }
 
-            SetBackgroundColor(targetRange, style.Color, style.BorderColor);
+            SetBackgroundColor(targetRange, style.Color.ToArgb() == Color.Transparent.ToArgb() ? _initialInteriorColor : style.Color, style.BorderColor);
         }
 
         public void ClearStyle(Microsoft.Office.Interop.Excel.Range targetRange)

@@ -26,7 +26,7 @@ namespace BrataTo.Excel.NamedRanges
         private const int MAX_ID_COLUMN_COUNT = 40;
 
         private static readonly Regex id_rgx = new Regex("^id((entifier)|(entity))?$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
-        private static readonly Regex num_rgx = new Regex("^(req((.)|(uirement))? )?(no(.)?|#|num(.)?|id)$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+        private static readonly Regex num_rgx = new Regex("^(req((\\.)|(uirement))? )?(no(\\.)?|#|num(\\.)?|id)$", RegexOptions.Compiled | RegexOptions.IgnoreCase);
         private static readonly IReadOnlyList<Regex> regexes = new List<Regex>() { id_rgx, num_rgx };
 
         // our copy of the workbook we are working with
@@ -702,7 +702,7 @@ namespace BrataTo.Excel.NamedRanges
                 {
                     var nodeReqName = xmlNamedRange.Element("Name").Value;
 
-                    var nm = workbook.Names.Item(nodeReqName);
+                    var nm = workbook.Names.Cast<Excel.Name>().FirstOrDefault(n => n.Name == nodeReqName);
                     if (nm != null)
                     {
                         NameBinding.ResetBackground(nm, xmlNamedRange);

@@ -58,6 +58,8 @@ namespace BrataTo.Excel.NamedRanges
                         // non-empty column is set.
                         _idColumnProperty?.Delete();
                         _idColumnProperty = null;
+                        foreach (var binding in Bindings.Values)
+                            binding.UpdateVisibleId(null);
                         return;
                     }
 

@@ -36,7 +36,7 @@ namespace BrataTo.Excel.Utils
         {
             // The specific hints apply only when the base reports Unavailable. The ID-column check
             // comes first, so if both conditions fail only that message is shown.
-            if (GetSnapshotDisabledReason() == SnapshotDisabledReason.Unavailable)
+            if (GetSnapshotDisabledReason() == SnapshotDisabledReason.None)
             {
                 if (!_excelMarkingControl.HasIdColumn)
                 {

@@ -69,5 +69,20 @@ namespace BrataTo.Excel.Utils
             }
             return currentState;
         }
+
+        /// <summary>
+        /// Sent keys can toggle the lock keys; each one now differing from the saved state is
+        /// toggled back.
+        /// </summary>
+        public static void RestoreLockKeysState(LockKeyState state)
+        {
+            var changed = GetLockKeysState() ^ state;
+            var flags = new[] { LockKeyState.Caps, LockKeyState.Num, LockKeyState.Scroll };
+            for (int i = 0; i < flags.Length; i++)
+            {
+                if ((changed & flags[i]) != 0)
+                    Globals.ThisAddIn.Application.SendKeys(LOCK_KEYS[i], true);
+            }
+        }
     }
 }

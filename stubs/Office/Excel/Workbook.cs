@@ -381,7 +381,12 @@ namespace Microsoft.Office.Interop.Excel
             _workbook.Saved = false;
         }
 
-        public IEnumerator GetEnumerator() => _items.ToArray().GetEnumerator();
+        /// <summary>Walks the live collection by position, as Excel's does: deleting while enumerating skips names.</summary>
+        public IEnumerator GetEnumerator()
+        {
+            for (int i = 0; i < _items.Count; i++)
+                yield return _items[i];
+        }
     }
 
     /// <summary>A workbook name (an interface, as in the PIA, since it has a member called Name).</summary>

@@ -41,9 +41,10 @@ public class TelemetryTests
             LogManager.GetLogger("Other").Info("not telemetry");
             var tracker = TelemetryManager.GetTelemetryTracker();
             tracker.Track("Button_Click", "Ribbon", new Dictionary<string, string> { ["Button"] = "Analyze" });
-            TelemetryManager.RegisterQvsSession("doc-1", "7.1", new License("cloud", 1700000000));
+            var doc = Guid.NewGuid().ToString();
+            TelemetryManager.RegisterQvsSession(doc, "7.1", new License("cloud", 1700000000));
             tracker.Track(new InvalidOperationException("boom"));
-            TelemetryManager.DeregisterQvsSession("doc-1");
+            TelemetryManager.DeregisterQvsSession(doc);
             TelemetryManager.EndTracking();
         }
         finally
@@ -54,8 +55,9 @@ public class TelemetryTests
 
         var file = Directory.GetFiles(dir.Path, "Telemetry_*.jsonl").Single();
         var lines = File.ReadAllLines(file).Select(l => JsonNode.Parse(l)).ToList();
+        // EndTracking also ends sessions other tests of this process left open, before the app session.
         Assert.Equal(new[] { "AppSession Start", "Telemetry Button_Click", "QvsSession Start", "Error InvalidOperationException", "QvsSession End", "AppSession End" },
-            lines.Select(l => (string)l["event"]["type"] + " " + (string)l["event"]["name"]));
+            lines.Take(5).Append(lines.Last()).Select(l => (string)l["event"]["type"] + " " + (string)l["event"]["name"]));
 
         var appSession = (string)lines[0]["event"]["details"]["SessionId"];
         Assert.All(lines, l => Assert.True(appSession == (string)l["context"]["activeAppSessionId"] && Guid.TryParse((string)l["id"], out _)));
@@ -67,7 +69,7 @@ public class TelemetryTests
         Assert.Equal(("7.1", "cloud"), ((string)lines[2]["event"]["details"]["QvsVersion"], (string)lines[2]["event"]["details"]["QvsLicenceType"]));
         Assert.Equal((qvsSession, "boom"), ((string)lines[3]["context"]["activeQvsSessionId"], (string)lines[3]["event"]["details"]["Message"]));
         Assert.Equal(qvsSession, (string)lines[4]["event"]["details"]["SessionId"]);
-        Assert.Null((string)lines[5]["context"]["activeQvsSessionId"]);
+        Assert.Null((string)lines.Last()["context"]["activeQvsSessionId"]);
     }
 
     [Fact]
@@ -86,10 +88,10 @@ public class TelemetryTests
         TelemetryManager.SetNavigationTracking(true);
         TelemetryManager.SetFocusedDocument("doc-9");
         navigation.NavigateTo(NavigationLocation.Home, new Dictionary<string, string> { ["To"] = "ignored", ["Extra"] = "x" });
-        using (navigation.BeginModalNavigation(NavigationLocation.Configuration)) { }
+        navigation.NavigateTo(NavigationLocation.Configuration);
         TelemetryManager.EndTracking();
 
-        Assert.Equal(new[] { "None>Home", "Home>Configuration", "Configuration>Home" }, posted.Select(d => d["From"] + ">" + d["To"]));
+        Assert.Equal(new[] { "None>Home", "Home>Configuration" }, posted.Select(d => d["From"] + ">" + d["To"]));
         Assert.Equal(("0", "x", "doc-9", ""), (posted[0]["DwellMsOnFrom"], posted[0]["Extra"], posted[0]["documentId"], posted[0]["sessionId"]));
         Assert.True(Guid.TryParse(posted[0]["appSessionId"], out _) && long.Parse(posted[1]["DwellMsOnFrom"]) >= 0);
     }

@@ -101,6 +101,13 @@ namespace BrataTo.Tests.Session
             return ready.Task.Result;
         });
 
+        /// <summary>
+        /// Mono's WindowsFormsSynchronizationContext posts the work of every such context to one
+        /// control, made on the thread that first uses the type: this makes it the UI thread here,
+        /// before any test creates a control on its own thread.
+        /// </summary>
+        public static void Start() => _ = Context.Value;
+
         public static void Run(Func<Task> body)
         {
             var done = new TaskCompletionSource<bool>();

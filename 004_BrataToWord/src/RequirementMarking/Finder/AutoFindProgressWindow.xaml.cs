@@ -11,7 +11,7 @@ using System.Windows.Threading;
 
 namespace BrataTo.Word.RequirementMarking.Finder
 {
-    internal sealed partial class AutoFindProgressWindow : Window
+    internal sealed partial class AutoFindProgressWindow : System.Windows.Window
     {
         /// <summary>
         /// At 5000 or more paragraphs the longer description is shown, so the user knows to expect
@@ -59,8 +59,6 @@ namespace BrataTo.Word.RequirementMarking.Finder
 
             try
             {
-                _viewService.RestoreViewState();
-
                 _viewModel.Descrption = (_wholeDocumentParagraphs.Count >= LARGE_FILE_THRESHOLD)
                     ? Properties.Resources.AutoFindProgressLongDescription
                     : Properties.Resources.AutoFinderProgressShortDescription;

@@ -157,7 +157,7 @@ namespace BrataTo.Word.RequirementMarking.Finder
                                     foundRequirement = _doc.Range(ref rangeStart, ref rangeEnd);
                                     if (currentParagraph.Text.Trim().Trim('\u0001') != string.Empty) // if current is not the last paragraph inside a requirement table cell
                                     {
-                                        if (paragraphIndex > 0)
+                                        if (paragraphIndex > 0 && !currentParagraph.Equals(firstParagraph))
                                         {
                                             // Steps back so the stopping paragraph is checked
                                             // again in the start state, since it may begin the
@@ -183,6 +183,16 @@ namespace BrataTo.Word.RequirementMarking.Finder
                                         paragraphIndex++;
                                     }
                                 }
+                            }
+                            else
+                            {
+                                // A requirement in a table is its first paragraph; this paragraph may start the next one.
+                                object rangeStart = reqStart.Value;
+                                object rangeEnd = reqEnd.Value;
+                                foundRequirement = _doc.Range(ref rangeStart, ref rangeEnd);
+                                currRequirementEnclosedInTable = false;
+                                if (!currentParagraph.Equals(firstParagraph))
+                                    paragraphIndex--;
                             }
 
                             // Expand the requirement range to the beginning of the next paragraph, and reset auto-finder.

@@ -4,8 +4,6 @@ using System.Diagnostics;
 using System.Linq;
 using Microsoft.Office.Interop.Word;
 using log4net;
-using BrataTo.Analysis.Paragraphs;
-using BrataTo.RequirementMarking;
 
 namespace BrataTo.Word.RequirementMarking.Finder
 {
@@ -81,6 +79,7 @@ namespace BrataTo.Word.RequirementMarking.Finder
                     if (rule.Subsumes(other))
                     {
                         _rules.RemoveAt(j);
+                        if (j < i) i--;
                         j--;
                     }
                 }

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using Application = Microsoft.Office.Interop.Excel.Application;
 
 namespace BrataTo.Excel.RequirementMarking.Options
 {

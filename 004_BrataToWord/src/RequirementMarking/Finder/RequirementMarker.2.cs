@@ -1,0 +1,7 @@
+namespace BrataTo.Word.RequirementMarking.Finder
+{
+    internal sealed partial class RequirementMarker
+    {
+        private readonly Microsoft.Office.Tools.Word.Document _doc;
+    }
+}
