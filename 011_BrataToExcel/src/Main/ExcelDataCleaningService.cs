@@ -24,7 +24,7 @@ namespace BrataTo.Excel.Main
             if (docIdData != null)
                 return true;
 
-            foreach (Worksheet ws in wb.Sheets)
+            foreach (Worksheet ws in wb.Worksheets)
                 if (SheetBinding.HasIdColumnData(ws))
                     return true;
 
@@ -46,7 +46,7 @@ namespace BrataTo.Excel.Main
                 BeforeClean?.Invoke(this, docIdData);
                 DocumentId.CleanDocIdData(wb.CustomDocumentProperties);
             }
-            foreach (Worksheet ws in wb.Sheets)
+            foreach (Worksheet ws in wb.Worksheets)
                 SheetBinding.CleanIdColumnData(ws);
             NameBindingManager.CleanNamedRangePropertyData(wb);
             // Only names marked as requirements are deleted; other workbook names stay.

@@ -44,9 +44,9 @@ namespace BrataTo.Excel.RequirementMarking
         public static bool IsInvalidReference(this Excel.Name name)
         {
             if (name is null) throw new ArgumentNullException(nameof(name));
-            // A name whose target cells were deleted refers to "#REF!", so its value ends with
-            // that text.
-            return name.Value.EndsWith("!#REF!");
+            // A name whose target cells or sheet were deleted refers to "#REF!" ("=Sheet!#REF!" or
+            // "=#REF!$A$1").
+            return name.Value.Contains("#REF!");
         }
 
         /// <summary>
