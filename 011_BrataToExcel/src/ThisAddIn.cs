@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using BrataTo.Common.Controls;
+using BrataTo.Common.Debugging;
 using BrataTo.Common.Utils;
 using BrataTo.Core;
 using BrataTo.Excel.Main;
@@ -13,15 +15,19 @@ namespace BrataTo.Excel
         private ExcelAddinServiceContext _addinServiceContext;
 
         /// <summary>
-        /// Office asks for the ribbon before Startup: the service contexts are built here, on the
-        /// UI thread, and the ribbon is the MainRibbon of the ribbon context.
+        /// Office asks for the ribbon before Startup, and ribbon callbacks may come before it too:
+        /// the environment is set up (logging with the telemetry log, user settings) and the
+        /// service contexts are built here, on the UI thread; the ribbon is the MainRibbon of the
+        /// ribbon context.
         /// </summary>
         protected override IRibbonExtensibility CreateRibbonExtensibilityObject()
         {
-            GlobalSyncContext.Init();
             AppDomain.CurrentDomain.AssemblyResolve += AssemblyResolver.TryLoadFromBaseDirectory;
-            VersionGetter.Initialize(OfficeApp.EXCEL, Application.Version, typeof(ThisAddIn).Assembly);
+            LoggingConfig.Configure(OfficeApp.EXCEL);
+            Directory.CreateDirectory(OfficeApp.EXCEL.RemoteUserFolderPath);
             UserSettingsRepository.CreateInstance(OfficeApp.EXCEL.RemoteUserFolderPath);
+            GlobalSyncContext.Init();
+            VersionGetter.Initialize(OfficeApp.EXCEL, Application.Version, typeof(ThisAddIn).Assembly);
 
             _ribbonServiceContext = new ExcelRibbonServiceContext(new QvsServiceProvider());
             _addinServiceContext = new ExcelAddinServiceContext(_ribbonServiceContext);

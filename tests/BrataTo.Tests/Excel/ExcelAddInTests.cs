@@ -53,6 +53,8 @@ namespace BrataTo.Tests.Excel
             Assert.Contains("ribbon", ExcelHost.Ribbon.GetCustomUI("Microsoft.Excel.Workbook"));
             Assert.Same(ExcelHost.App, Globals.ThisAddIn.Application);
             Assert.NotNull(Globals.ThisAddIn.CustomTaskPanes);
+            Assert.True(Directory.Exists(BrataTo.Common.Debugging.LoggingConfig.LogFileDirectory));
+            Assert.StartsWith(BrataTo.Common.Controls.OfficeApp.EXCEL.LocalUserFolderPath, BrataTo.Common.Debugging.LoggingConfig.LogFileDirectory);
         }
 
         [Fact]
