@@ -1,4 +1,3 @@
-using SELDENO.QwlAnalyzer;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -23,8 +22,7 @@ namespace BrataTo.Analysis
         /// <summary>
         /// The first built-in configuration of the engine's latest schema.
         /// </summary>
-        public static BrataToConfiguration Default { get; } = new BrataToConfiguration(
-            JsonNode.Parse(QwlConfig.GetSeldenoConfigsForVersion(QwlConfig.GetLatestSchemaVersion()).First()).AsObject());
+        public static BrataToConfiguration Default { get; } = ConfigurationUtil.GetSeldenoConfigs().First();
 
         public JsonObject ConfigData { get; }
 

@@ -24,12 +24,16 @@ namespace BrataTo.Analysis
         }
 
         public static IEnumerable<Guid> GetSeldenoConfigIds() =>
-            SeldenoConfigs().Select(c => Guid.Parse((string)c["configurationId"]));
+            GetSeldenoConfigs().Select(c => Guid.Parse((string)c.ConfigData["configurationId"]));
 
         public static IEnumerable<string> GetSeldenoConfigNames() =>
-            SeldenoConfigs().Select(c => (string)c["configurationName"]);
+            GetSeldenoConfigs().Select(c => (string)c.ConfigData["configurationName"]);
 
-        static IEnumerable<JsonNode> SeldenoConfigs() =>
-            QwlConfig.GetSeldenoConfigsForVersion(QwlConfig.GetLatestSchemaVersion()).Select(c => JsonNode.Parse(c));
+        /// <summary>
+        /// The engine's built-in configurations of its latest schema.
+        /// </summary>
+        public static IEnumerable<BrataToConfiguration> GetSeldenoConfigs() =>
+            QwlConfig.GetSeldenoConfigsForVersion(QwlConfig.GetLatestSchemaVersion())
+                .Select(c => new BrataToConfiguration(JsonNode.Parse(c).AsObject()));
     }
 }

@@ -162,10 +162,7 @@ namespace BrataTo.Common.Licensing
             }
         }
 
-        private void OnServerStatusChanged(bool online)
-        {
-            ConnectionAvailableCheck?.Invoke(online, LicenseInformation.LicenseExpirationUtcTime);
-        }
+        private void OnServerStatusChanged(bool online) => ReportConnection(online);
 
         private async void OnLicenseExpiryWarning(object sender, EventArgs e)
         {

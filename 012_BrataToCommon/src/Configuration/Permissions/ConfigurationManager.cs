@@ -14,7 +14,6 @@ using BrataTo.Common.Properties;
 using BrataTo.Controls;
 using BrataTo.IdentityManagement;
 using log4net;
-using SELDENO.QwlAnalyzer;
 
 namespace BrataTo.Common.Configuration.Permissions
 {
@@ -53,9 +52,7 @@ namespace BrataTo.Common.Configuration.Permissions
         {
             _connectionManager = connectionManager ?? throw new ArgumentNullException(nameof(connectionManager));
             _nameValidator = nameValidator ?? new ConfigurationNameValidator();
-            _builtInConfigurations = QwlConfig.GetSeldenoConfigsForVersion(QwlConfig.GetLatestSchemaVersion())
-                .Select(c => new BrataToConfiguration(JsonNode.Parse(c).AsObject()))
-                .ToList();
+            _builtInConfigurations = ConfigurationUtil.GetSeldenoConfigs().ToList();
             SelectedConfiguration = _builtInConfigurations.FirstOrDefault() ?? BrataToConfiguration.Default;
             UpdateLocalSummaries();
         }
