@@ -245,12 +245,14 @@ namespace Microsoft.Office.Interop.Word
             Saved = false;
         }
 
-        /// <summary>The innermost content control holding [start, end), or null.</summary>
+        /// <summary>The innermost content control holding [start, end), or null. A caret at the end of a
+        /// control that ends with its paragraph or cell mark is in the next paragraph, outside it.</summary>
         internal ContentControl ControlAt(int start, int end)
         {
             ContentControl best = null;
             foreach (var cc in Controls)
-                if (cc.Start <= start && end <= cc.End && (best == null || cc.End - cc.Start < best.End - best.Start))
+                if (cc.Start <= start && end <= cc.End && (best == null || cc.End - cc.Start < best.End - best.Start)
+                    && !(start == cc.End && cc.End > cc.Start && (Text[cc.End - 1] == '\r' || Text[cc.End - 1] == '\a')))
                     best = cc;
             return best;
         }

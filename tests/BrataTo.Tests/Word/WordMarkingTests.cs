@@ -95,6 +95,26 @@ namespace BrataTo.Tests.Word
         });
 
         [Fact]
+        public void CaretAtTheStartOfTheLineAfterAMarkIsOutsideIt() => Run(_server, async s =>
+        {
+            var options = s.Get<IMarkingOptionProvider>();
+            await Mark(s, "The pump", "The valve");
+            s.Select("The alarm");
+            Assert.True(options.GetEnabled(0));
+
+            s.Get<IMarkingEraser>().EraseSelectedMarks();
+            await WordSession.Flush();
+            Assert.Equal(new[] { "BrataTo-REQ-0001", "BrataTo-REQ-0002" }, s.Ids);
+
+            // The same after a marked table cell: the next cell's row can be marked.
+            s.Select("R1");
+            options.MarkWithOption(0);
+            await WordSession.Flush();
+            s.Select("The motor");
+            Assert.True(options.GetEnabled(3));
+        });
+
+        [Fact]
         public void AutoFindMarksParagraphsLikeTheMarkedOnesAsFoundNotChecked() => Run(_server, async s =>
         {
             await Mark(s, "The pump", "The alarm");
