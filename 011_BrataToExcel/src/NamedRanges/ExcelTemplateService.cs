@@ -40,7 +40,7 @@ namespace BrataTo.Excel.NamedRanges
             catch (System.Runtime.InteropServices.COMException ex)
             {
                 // This HRESULT is treated as the cell being in edit mode. Any other COMException
-                // is caught without a message, and highlighting still runs.
+                // is caught without a message. Either way nothing is marked or highlighted.
                 if (ex.HResult == unchecked((int)0x800A03EC))
                 {
                     QvsMessageDialog.ShowInfoDialog(

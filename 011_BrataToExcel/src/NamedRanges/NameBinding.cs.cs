@@ -51,9 +51,9 @@ namespace BrataTo.Excel.NamedRanges
             var referNameRange = NamedRange.RefersToRange;
 
             // Packs sheet, row and column into one key so sorting orders by sheet first, then row,
-            // then column. Each part is masked to 16 bits, so a row above 65535 loses its high
-            // bits and can sort out of place. Example: sheet 2, row 5, column 3 gives
-            // 0x2_0005_0003.
+            // then column: the sheet in bits 36-51, the row in bits 15-35 (21 bits) and the column
+            // in bits 0-14 (15 bits), wide enough for every row and column of a sheet. Example:
+            // sheet 2, row 5, column 3 gives 0x20_0002_8003.
             Requirement.SortPriority =
                 ((long)referNameRange.Worksheet.Index << 36) & 0x0_FFFF_F000_0000_0 |
                 ((long)referNameRange.Row << 15) & 0x0_0000_FFFF_F800_0 |

@@ -34,7 +34,7 @@ namespace BrataTo.Excel.Utils
 
         public override string GetSnapshotInfoMessage()
         {
-            // The specific hints apply only when the base reports Unavailable. The ID-column check
+            // The specific hints apply only when the base reports no reason. The ID-column check
             // comes first, so if both conditions fail only that message is shown.
             if (GetSnapshotDisabledReason() == SnapshotDisabledReason.None)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -21,6 +22,14 @@ namespace BrataTo.Tests.Host
 
         public AddInHostTests(StandInServer server) { _server = server; }
 
+        private static string Sample(string name)
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (dir != null && !Directory.Exists(Path.Combine(dir, "samples")))
+                dir = Path.GetDirectoryName(dir);
+            return Path.Combine(dir ?? throw new DirectoryNotFoundException("samples"), "samples", name);
+        }
+
         [Theory]
         [InlineData("word", "requirements.txt", "BrataTo.Word.dll", "True")]
         [InlineData("excel", "requirements.csv", "BrataTo.Excel.dll", "False")]
@@ -38,7 +47,7 @@ namespace BrataTo.Tests.Host
                 try
                 {
                     var driver = (Driver)domain.CreateInstanceAndUnwrap(typeof(Driver).Assembly.FullName, typeof(Driver).FullName);
-                    result = driver.Run(app, HostTests.Sample(sample), System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, addIn));
+                    result = driver.Run(app, Sample(sample), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, addIn));
                 }
                 finally
                 {

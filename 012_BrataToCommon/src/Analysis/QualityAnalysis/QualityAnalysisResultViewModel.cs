@@ -48,7 +48,7 @@ namespace BrataTo.Common.Analysis.QualityAnalysis
                 new RewriteStyleOption(){ RewriteStyle= RewriteStyle.Default},
                 new RewriteStyleOption(){RewriteStyle = RewriteStyle.EARS}
             };
-            // The first option, REFINEMENT, starts selected; going through the setter raises
+            // The first option, Default, starts selected; going through the setter raises
             // PropertyChanged.
             SelectedRewriteStyle = _rewriteStyleOptions[0];
         }
