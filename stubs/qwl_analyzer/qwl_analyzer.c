@@ -477,7 +477,8 @@ static Req **sorted_reqs(Pipe *p) {
     return v;
 }
 
-/* Length of the text before its first exclusion prefix (prefixes tried in list order). */
+/* Length of the text before its first exclusion prefix (prefixes tried in list order): all the
+ * analyses leave out the text from there on. */
 static size_t cut_len(Pipe *p, const char *t) {
     cJSON *x;
     cJSON_ArrayForEach(x, p->excl) {
@@ -626,7 +627,7 @@ static cJSON *ears(const char *t, size_t tl, const int *m) {
 /* The AnalyzedRequirement JSON of one requirement; found[pt] is set for each problem type. */
 static cJSON *analyze_req(Pipe *p, Req *r, int *score, int *found) {
     const char *t = r->text;
-    size_t tl = strlen(t);
+    size_t tl = cut_len(p, t);
     int *m = utf16_map(t, tl);
     cJSON *o = cJSON_CreateObject(), *probs = cJSON_CreateArray(), *gl = cJSON_CreateArray();
     int ntypes = 0;
@@ -739,7 +740,7 @@ EXPORT NativeApiResult unit_analysis(DocHandle h) {
     int nm = 0, cap = 0;
     for (int r = 0; r < p->nreq; r++) {
         const char *t = v[r]->text;
-        size_t tl = strlen(t);
+        size_t tl = cut_len(p, t);
         for (size_t i = 0; i < tl; i++) {
             if (!isdigit((unsigned char)t[i]) || (i > 0 && isw((unsigned char)t[i - 1]))) continue;
             size_t j = i;
@@ -849,7 +850,7 @@ EXPORT NativeApiResult term_analysis(DocHandle h) {
     int no = 0, cap = 0;
     for (int r = 0; r < p->nreq; r++) {
         const char *t = v[r]->text;
-        size_t tl = strlen(t);
+        size_t tl = cut_len(p, t);
         int *m = utf16_map(t, tl);
         size_t ps = 0;
         char *prevw = NULL; /* previous term word, joined to this one by spaces only */

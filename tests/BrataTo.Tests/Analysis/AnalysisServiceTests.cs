@@ -39,7 +39,7 @@ namespace BrataTo.Tests.Analysis
             var b = results.AnalyzedRequirements[1];
             Assert.Equal(new[] { "quickly", "all", "are logged" }, b.Problems.SelectMany(p => p.TriggerWords).Select(t => t.Span.GetText(R2)));
             Assert.Equal((5, 2), (results.AnalyzedRequirements[0].Score, b.Score));
-            Assert.Equal((1, 2, "3.7"), (results.WarningCount, results.AlertCount, results.OverallScoreDisplay));
+            Assert.Equal((1, 1, "4.0"), (results.WarningCount, results.AlertCount, results.OverallScoreDisplay));
 
             var unit = Assert.Single(results.FoundUnits);
             Assert.Equal(new[] { "a", "c" }, unit.RequirementUnitMatches.Select(m => m.OfficeId).Distinct());
@@ -71,7 +71,7 @@ namespace BrataTo.Tests.Analysis
             Assert.NotSame(before[1], results.AnalyzedRequirements[1]);
             Assert.Same(before[0], results.AnalyzedRequirements[0]);
             Assert.Same(before[2], results.AnalyzedRequirements[2]);
-            Assert.Single(results.AnalyzedRequirements[2].Problems);
+            Assert.Empty(results.AnalyzedRequirements[2].Problems);
         }
 
         [Fact]
@@ -143,7 +143,7 @@ namespace BrataTo.Tests.Analysis
             var payload = (SnapshotRequestPayload)CallInternal(typeof(SnapshotStatusDialog).Assembly.GetType("BrataTo.Common.Analysis.Snapshots.SnapshotPayloadFactory"),
                 "CreateSnapshotPayload", session.Manager, session.Doc, session.Configurations, properties);
             Assert.Equal((80, 4, documentId), (payload.Data.TermConsistencyStrength.Min, payload.SummaryData.RequirementCount, payload.Source.DocumentId));
-            Assert.Equal("ms|ms|ms", string.Join("|", payload.Data.Units.SelectMany(u => u.RequirementUnitMatches).SelectMany(m => m.UnitMatches).Select(w => w.Word)));
+            Assert.Equal("ms|ms", string.Join("|", payload.Data.Units.SelectMany(u => u.RequirementUnitMatches).SelectMany(m => m.UnitMatches).Select(w => w.Word)));
 
             using var http = _server.NewManager(_server.CloudUrl);
             var response = await new SnapshotClient(http).PostSnapshotAsync(payload);

@@ -65,13 +65,10 @@ namespace BrataTo.Tests.Engine
             Assert.Equal(2, r2.Score);
             Assert.Empty(q.Requirements[G1].Problems);
             Assert.Equal(5, q.Requirements[G1].Score);
-            var r3 = Assert.Single(q.Requirements[G3].Problems);
-            Assert.Equal(ProblemTypeIdentifier.NoDirectives, r3.Type);
-            Assert.Equal("Note: see the 5 ms case.", r3.TriggerWords.Single().Span.GetText(R3));
 
             var s = q.Summary;
-            Assert.Equal(new[] { 0, 1, 0, 1, 1 }, s.ScoreBins.Select(b => b.Count));
-            Assert.Equal((11f / 3, "3.7", 3, 1, 2), (s.OverallScore, s.OverallScoreDisplay, s.OverallScoreBinIndex, s.WarningCount, s.AlertCount));
+            Assert.Equal(new[] { 0, 1, 0, 0, 2 }, s.ScoreBins.Select(b => b.Count));
+            Assert.Equal((4f, "4.0", 3, 1, 1), (s.OverallScore, s.OverallScoreDisplay, s.OverallScoreBinIndex, s.WarningCount, s.AlertCount));
             Assert.Equal(1, s.ProblemSummary[ProblemTypeIdentifier.VagueWords]);
             Assert.Equal(1, s.WarningSummary[ProblemTypeIdentifier.PassiveVoice]);
         }
@@ -88,7 +85,8 @@ namespace BrataTo.Tests.Engine
             Assert.Equal(new[] { "trigger: the pump starts", "system name: controller", "system response: open the valve within 5 ms" },
                 t1.Sections.Select(x => x.Name + ": " + x.Span.GetText(R1)));
             Assert.Equal("Ubiquitous", q.Requirements[G2].TemplateAnalysisResult.Template);
-            var t3 = q.Requirements[G3].TemplateAnalysisResult;
+            p.ExecuteCmds(Cmd((G3, "The valve opens.", 3)));
+            var t3 = Read<QualityAnalysisResult>(p.QualityAnalysisStream).Requirements[G3].TemplateAnalysisResult;
             Assert.False(t3.IsCompliant);
             Assert.Equal(ETemplateProblemSeverity.Required, t3.Problems.Single().Severity);
 
@@ -118,7 +116,7 @@ namespace BrataTo.Tests.Engine
 
             var unit = Assert.Single(Read<UnitAnalysisResult>(p.UnitAnalysisStream).FoundUnits);
             Assert.Equal(("millisecond", "Time"), (unit.Unit.Name, unit.Unit.QuantityType));
-            Assert.Equal(new[] { G1 + ":ms", G3 + ":ms", G3 + ":ms" }, unit.RequirementUnitMatches
+            Assert.Equal(new[] { G1 + ":ms", G3 + ":ms" }, unit.RequirementUnitMatches
                 .SelectMany(m => m.UnitMatches.Select(u => m.RequirementId + ":" + u.Span.GetText(Text(Guid.Parse(m.RequirementId))))));
 
             var terms = Read<TermAnalysisResult>(p.TermAnalysisStream).FoundTerms.ToDictionary(t => t.Lemma);
@@ -133,6 +131,21 @@ namespace BrataTo.Tests.Engine
             var pair = Assert.Single(Read<List<RequirementsPairSimilarity>>(p.SimilarityAnalysisStream));
             Assert.Equal((G1.ToString(), G3.ToString()), (pair.FirstRequirementId, pair.SecondRequirementId));
             Assert.Equal(10.0 / 12, pair.SimilarityScore, 6);
+        }
+
+        [Fact]
+        public void TextAfterAnExclusionPrefixIsLeftOutOfTheAnalysis()
+        {
+            // "quickly" and "are logged" (problems in R2), "5 ms" (a unit) and "errors" (in R2 too) stand only after "Note:"
+            const string r4 = "The pump stops. Note: errors are logged quickly after 5 ms.";
+            var g4 = Guid.NewGuid();
+            using var p = new DocPipeline(BuiltIn(), IOMode.Utf8, Features.None);
+            p.ExecuteCmds(Cmd((G2, R2, 2), (g4, r4, 4)));
+
+            var problem = Assert.Single(Read<QualityAnalysisResult>(p.QualityAnalysisStream).Requirements[g4].Problems);
+            Assert.Equal((ProblemTypeIdentifier.NoDirectives, "The pump stops."), (problem.Type, problem.TriggerWords.Single().Span.GetText(r4)));
+            Assert.Empty(Read<UnitAnalysisResult>(p.UnitAnalysisStream).FoundUnits);
+            Assert.Empty(Read<TermAnalysisResult>(p.TermAnalysisStream).FoundTerms);
         }
 
         [Fact]
@@ -202,7 +215,7 @@ namespace BrataTo.Tests.Engine
 
             Assert.Contains("<h1>Pumps &lt;A&amp;B&gt;</h1>", html);
             Assert.Contains("<th>reportClient</th><td>WORD</td>", html);
-            Assert.Contains("Overall score: 3.7", html);
+            Assert.Contains("Overall score: 4.0", html);
             Assert.Contains("PassiveVoice (are logged)", html);
             Assert.Contains("window.pagedPreviewComplete = true", html);
             Assert.Throws<QwlException>(() => p.Report("nope"));
