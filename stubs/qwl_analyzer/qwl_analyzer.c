@@ -730,12 +730,20 @@ EXPORT NativeApiResult quality_analysis(DocHandle h) {
     return ok_json(res);
 }
 
+/* Runs one analysis over the requirements in order, on the locked pipe. */
+static NativeApiResult run(DocHandle h, cJSON *(*analysis)(Pipe *, Req **)) {
+    GET_PIPE(h);
+    Req **v = sorted_reqs(p);
+    cJSON *res = analysis(p, v);
+    free(v);
+    pthread_mutex_unlock(&p->mu);
+    return ok_json(res);
+}
+
 /* ---------- units ---------- */
 typedef struct { int unit, req; size_t s, e; } UMatch;
 
-EXPORT NativeApiResult unit_analysis(DocHandle h) {
-    GET_PIPE(h);
-    Req **v = sorted_reqs(p);
+static cJSON *units(Pipe *p, Req **v) {
     UMatch *mv = NULL;
     int nm = 0, cap = 0;
     for (int r = 0; r < p->nreq; r++) {
@@ -803,10 +811,10 @@ EXPORT NativeApiResult unit_analysis(DocHandle h) {
         }
         free(map);
     }
-    free(mv); free(v);
-    pthread_mutex_unlock(&p->mu);
-    return ok_json(res);
+    free(mv);
+    return res;
 }
+EXPORT NativeApiResult unit_analysis(DocHandle h) { return run(h, units); }
 
 /* ---------- terms ---------- */
 static const char *STOP[] = {
@@ -843,9 +851,7 @@ static int shared_words(const Words *a, const Words *b) {
     return n;
 }
 
-EXPORT NativeApiResult term_analysis(DocHandle h) {
-    GET_PIPE(h);
-    Req **v = sorted_reqs(p);
+static cJSON *terms(Pipe *p, Req **v) {
     Occ *oc = NULL;
     int no = 0, cap = 0;
     for (int r = 0; r < p->nreq; r++) {
@@ -918,10 +924,10 @@ EXPORT NativeApiResult term_analysis(DocHandle h) {
         cJSON_AddItemToArray(ft, term);
     }
     for (int i = 0; i < no; i++) free(oc[i].lemma);
-    free(oc); free(gs); free(wd); free(v);
-    pthread_mutex_unlock(&p->mu);
-    return ok_json(res);
+    free(oc); free(gs); free(wd);
+    return res;
 }
+EXPORT NativeApiResult term_analysis(DocHandle h) { return run(h, terms); }
 
 /* ---------- similarity ---------- */
 static int str_cmp(const void *a, const void *b) { return strcmp(*(char *const *)a, *(char *const *)b); }
@@ -946,9 +952,7 @@ static WordSet word_set(const char *t, size_t tl) {
     return ws;
 }
 
-EXPORT NativeApiResult similarity_analysis(DocHandle h) {
-    GET_PIPE(h);
-    Req **v = sorted_reqs(p);
+static cJSON *similar(Pipe *p, Req **v) {
     WordSet *ws = malloc((p->nreq + 1) * sizeof(WordSet));
     for (int i = 0; i < p->nreq; i++) ws[i] = word_set(v[i]->text, cut_len(p, v[i]->text));
     cJSON *res = cJSON_CreateArray();
@@ -971,12 +975,45 @@ EXPORT NativeApiResult similarity_analysis(DocHandle h) {
         for (int k = 0; k < ws[i].n; k++) free(ws[i].w[k]);
         free(ws[i].w);
     }
-    free(ws); free(v);
-    pthread_mutex_unlock(&p->mu);
-    return ok_json(res);
+    free(ws);
+    return res;
 }
+EXPORT NativeApiResult similarity_analysis(DocHandle h) { return run(h, similar); }
 
 /* ---------- report ---------- */
+/* An option of the metadata's reportConfig (003 ReportConfig, camelCase); one not sent is on. */
+static int opt(const cJSON *rc, const char *key) { return !cJSON_IsFalse(cJSON_GetObjectItemCaseSensitive(rc, key)); }
+/* Whether the score is in the chosen scoring range; with none sent, every score is. */
+static int in_range(const cJSON *range, int score) {
+    const cJSON *x;
+    if (!cJSON_IsArray(range)) return 1;
+    cJSON_ArrayForEach(x, range) if (cJSON_IsNumber(x) && x->valueint == score) return 1;
+    return 0;
+}
+/* A requirement by its display id, else by its text in quotes. */
+static void bput_req(Buf *b, Pipe *p, const char *id) {
+    Req *r = &p->req[req_find(p, id)];
+    if (r->display) { bhtml(b, r->display, strlen(r->display)); return; }
+    bputs(b, "&ldquo;");
+    bhtml(b, r->text, strlen(r->text));
+    bputs(b, "&rdquo;");
+}
+/* A list item: the name, then the requirements that the list's "requirementId"s name, each once. */
+static void bitem(Buf *b, Pipe *p, const char *name, const cJSON *list) {
+    const cJSON *x;
+    const char *last = "";
+    bputs(b, "<li>");
+    bhtml(b, name, strlen(name));
+    cJSON_ArrayForEach(x, list) {
+        const char *id = jstr(x, "requirementId");
+        if (!strcmp(id, last)) continue;
+        bputs(b, *last ? ", " : ": ");
+        bput_req(b, p, id);
+        last = id;
+    }
+    bputs(b, "</li>\n");
+}
+
 EXPORT NativeApiResult report(DocHandle h, const char *metaDataJson) {
     cJSON *meta = metaDataJson ? cJSON_Parse(metaDataJson) : NULL;
     if (!cJSON_IsObject(meta)) {
@@ -986,10 +1023,13 @@ EXPORT NativeApiResult report(DocHandle h, const char *metaDataJson) {
     Pipe *p = pipe_get(h.id);
     if (!p) { cJSON_Delete(meta); return err("UnknownHandle", NULL, "Unknown pipeline handle %d.", h.id); }
     Req **v = sorted_reqs(p);
+    cJSON *rc = cJSON_GetObjectItemCaseSensitive(meta, "reportConfig"), *range = cJSON_GetObjectItemCaseSensitive(rc, "scoringRange");
+    int reqs = opt(rc, "includeIndividualRequirements"), scoring = opt(rc, "includeScoring");
     cJSON **items = calloc(p->nreq + 1, sizeof(cJSON *));
     cJSON *q = quality(p, v, items), *sum = cJSON_GetObjectItemCaseSensitive(q, "summary"), *x;
     Buf b = {0};
-    const char *title = jstr(meta, "documentName") ? jstr(meta, "documentName") : "Analysis report";
+    const char *title = jstr(rc, "name") && *jstr(rc, "name") ? jstr(rc, "name")
+                      : jstr(meta, "documentName") ? jstr(meta, "documentName") : "Analysis report";
     bputs(&b, "<!DOCTYPE html>\n<html><head><meta charset=\"utf-8\"><title>");
     bhtml(&b, title, strlen(title));
     bputs(&b, "</title></head><body>\n<h1>");
@@ -1005,19 +1045,29 @@ EXPORT NativeApiResult report(DocHandle h, const char *metaDataJson) {
         bputs(&b, "</td></tr>\n");
         free(val);
     }
-    bputs(&b, "</table>\n<h2>Summary</h2>\n<p>Overall score: ");
-    bputs(&b, jstr(sum, "overallScoreDisplay"));
-    bprintf(&b, " &middot; Requirements: %d &middot; Alerts: %d &middot; Warnings: %d</p>\n<ul class=\"bins\">\n", p->nreq,
-            cJSON_GetObjectItemCaseSensitive(sum, "alertCount")->valueint, cJSON_GetObjectItemCaseSensitive(sum, "warningCount")->valueint);
-    cJSON_ArrayForEach(x, cJSON_GetObjectItemCaseSensitive(sum, "scoreBins"))
-        bprintf(&b, "<li>%s: %d</li>\n", jstr(x, "description"), cJSON_GetObjectItemCaseSensitive(x, "count")->valueint);
-    bputs(&b, "</ul>\n<h2>Requirements</h2>\n<table class=\"requirements\">\n<tr><th>ID</th><th>Requirement</th><th>Score</th><th>Problems</th></tr>\n");
+    bputs(&b, "</table>\n");
+    if (opt(rc, "includeScoreSummary")) {
+        bputs(&b, "<h2>Summary</h2>\n<p>Overall score: ");
+        bputs(&b, jstr(sum, "overallScoreDisplay"));
+        bprintf(&b, " &middot; Requirements: %d &middot; Alerts: %d &middot; Warnings: %d</p>\n<ul class=\"bins\">\n", p->nreq,
+                cJSON_GetObjectItemCaseSensitive(sum, "alertCount")->valueint, cJSON_GetObjectItemCaseSensitive(sum, "warningCount")->valueint);
+        cJSON_ArrayForEach(x, cJSON_GetObjectItemCaseSensitive(sum, "scoreBins"))
+            bprintf(&b, "<li>%s: %d</li>\n", jstr(x, "description"), cJSON_GetObjectItemCaseSensitive(x, "count")->valueint);
+        bputs(&b, "</ul>\n");
+    }
+    if (reqs)
+        bprintf(&b, "<h2>Requirements</h2>\n<table class=\"requirements\">\n<tr><th>ID</th><th>Requirement</th>%s<th>Problems</th></tr>\n",
+                scoring ? "<th>Score</th>" : "");
     for (int i = 0; i < p->nreq; i++) {
+        int score = cJSON_GetObjectItemCaseSensitive(items[i], "score")->valueint;
+        if (!reqs || !in_range(range, score)) { cJSON_Delete(items[i]); continue; }
         bputs(&b, "<tr><td>");
         if (v[i]->display) bhtml(&b, v[i]->display, strlen(v[i]->display));
         bputs(&b, "</td><td>");
         bhtml(&b, v[i]->text, strlen(v[i]->text));
-        bprintf(&b, "</td><td>%d</td><td>", cJSON_GetObjectItemCaseSensitive(items[i], "score")->valueint);
+        bputs(&b, "</td>");
+        if (scoring) bprintf(&b, "<td>%d</td>", score);
+        bputs(&b, "<td>");
         cJSON *pr;
         cJSON_ArrayForEach(pr, cJSON_GetObjectItemCaseSensitive(items[i], "problems")) {
             cJSON *tw;
@@ -1032,7 +1082,32 @@ EXPORT NativeApiResult report(DocHandle h, const char *metaDataJson) {
         bputs(&b, "</td></tr>\n");
         cJSON_Delete(items[i]);
     }
-    bputs(&b, "</table>\n<script>window.pagedPreviewComplete = true;</script>\n</body></html>\n");
+    if (reqs) bputs(&b, "</table>\n");
+    if (opt(rc, "includeUnitTermConsistency")) {
+        cJSON *u = units(p, v), *t = terms(p, v);
+        bputs(&b, "<h2>Units and terms</h2>\n<ul class=\"units\">\n");
+        cJSON_ArrayForEach(x, cJSON_GetObjectItemCaseSensitive(u, "foundUnits"))
+            bitem(&b, p, jstr(cJSON_GetObjectItemCaseSensitive(x, "unit"), "name"), cJSON_GetObjectItemCaseSensitive(x, "requirementUnitMatches"));
+        bputs(&b, "</ul>\n<ul class=\"terms\">\n");
+        cJSON_ArrayForEach(x, cJSON_GetObjectItemCaseSensitive(t, "foundTerms"))
+            bitem(&b, p, jstr(x, "lemma"), cJSON_GetObjectItemCaseSensitive(x, "phraseInstances"));
+        bputs(&b, "</ul>\n");
+        cJSON_Delete(u); cJSON_Delete(t);
+    }
+    if (opt(rc, "includeRequirementSimilarity")) {
+        cJSON *s = similar(p, v);
+        bputs(&b, "<h2>Similar requirements</h2>\n<ul class=\"similarity\">\n");
+        cJSON_ArrayForEach(x, s) {
+            bputs(&b, "<li>");
+            bput_req(&b, p, jstr(x, "firstRequirementId"));
+            bputs(&b, " / ");
+            bput_req(&b, p, jstr(x, "secondRequirementId"));
+            bprintf(&b, ": %.2f</li>\n", cJSON_GetObjectItemCaseSensitive(x, "similarityScore")->valuedouble);
+        }
+        bputs(&b, "</ul>\n");
+        cJSON_Delete(s);
+    }
+    bputs(&b, "<script>window.pagedPreviewComplete = true;</script>\n</body></html>\n");
     cJSON_Delete(q); cJSON_Delete(meta);
     free(items); free(v);
     pthread_mutex_unlock(&p->mu);

@@ -6,6 +6,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using BrataTo.Analysis;
+using BrataTo.Analysis.AnalysisArtifacts;
 using BrataTo.Analysis.Quality;
 using BrataTo.Analysis.Similarity;
 using BrataTo.Analysis.Terms;
@@ -208,16 +209,29 @@ namespace BrataTo.Tests.Engine
         }
 
         [Fact]
-        public void ReportIsAnHtmlPageOfMetadataSummaryAndProblems()
+        public void ReportIsAnHtmlPageThatFollowsTheReportOptions()
         {
             using var p = Pipeline();
-            var html = p.Report("{\"documentName\":\"Pumps <A&B>\",\"reportClient\":\"WORD\",\"reportConfig\":{\"name\":\"x\"}}");
+            // The metadata as ReportDialog.CreateMetaData serialises it
+            string Report(ReportConfig config) => p.Report(JsonSerializer.Serialize(
+                new AnalysisReportData { DocumentName = "Pumps <A&B>", ReportClient = "WORD", ReportConfig = config }, Options));
 
+            var html = Report(ReportConfig.Instance);
             Assert.Contains("<h1>Pumps &lt;A&amp;B&gt;</h1>", html);
             Assert.Contains("<th>reportClient</th><td>WORD</td>", html);
             Assert.Contains("Overall score: 4.0", html);
+            Assert.Contains("<th>Score</th>", html);
             Assert.Contains("PassiveVoice (are logged)", html);
+            Assert.Contains("<li>millisecond: R1, R3</li>", html);
+            Assert.Contains("<li>pump starts: R1, R3</li>", html);
+            Assert.Contains("<li>R1 / R3: 0.83</li>", html);
             Assert.Contains("window.pagedPreviewComplete = true", html);
+
+            html = Report(new ReportConfig { Name = "Pump review", IncludeIndividualRequirements = true, ScoringRange = new() { 2 } });
+            Assert.Contains("<h1>Pump review</h1>", html);
+            Assert.Contains(R2, html);
+            foreach (var left in new[] { R1, "<th>Score</th>", "Overall score", "<h2>Units and terms</h2>", "<h2>Similar requirements</h2>" })
+                Assert.DoesNotContain(left, html);
             Assert.Throws<QwlException>(() => p.Report("nope"));
         }
 
