@@ -162,6 +162,25 @@ namespace BrataTo.Tests.Session
         });
 
         [Fact]
+        public void ARefreshDoesNotSelectAVersionSavedByANewerClient() => UiThread.Run(async () =>
+        {
+            var (connection, manager) = await QtsSession();
+            using (connection)
+            {
+                var saved = await ((QtsClient)connection.ServerClient).SaveConfigurationAsync(ServerClientTests.Config("Newer " + Guid.NewGuid()));
+                await manager.LoadConfigurationsAsync();
+                await manager.SelectConfigAsync(saved.ConfigurationId);
+                using (var newer = new QtsClient(new HttpClientManager(_server.QtsUrl, 20000, "99.0", "Excel")))
+                {
+                    await newer.UpdateConfigurationAsync(saved);
+                }
+
+                await manager.LoadConfigurationsAsync();
+                Assert.Equal(manager.GetConfigurationId(0), manager.SelectedConfiguration.ConfigurationId);
+            }
+        });
+
+        [Fact]
         public async Task UnreachableServerIsReported()
         {
             var serverData = SessionSupport.MakeServerData(OfficeAppType.Excel, _server.QtsUrl, null, "qts");

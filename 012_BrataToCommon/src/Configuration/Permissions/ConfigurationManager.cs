@@ -59,8 +59,9 @@ namespace BrataTo.Common.Configuration.Permissions
 
         /// <summary>
         /// Reads the server's configuration list. The selection stays when it still exists, else
-        /// the first built-in configuration is selected. An unreachable server leaves the built-in
-        /// ones and reports the connection as lost.
+        /// the first built-in configuration is selected, as it is when the server's new version of
+        /// the selection is disabled. An unreachable server leaves the built-in ones and reports
+        /// the connection as lost.
         /// </summary>
         public async Task LoadConfigurationsAsync(IWin32Window owner = null)
         {
@@ -86,7 +87,7 @@ namespace BrataTo.Common.Configuration.Permissions
             {
                 UpdateLocalSummaries();
             }
-            else if (summary == null)
+            else if (summary == null || (summary.ConfigurationVersion != selected.Summary.ConfigurationVersion && !GetConfigurationEnabled(summary)))
             {
                 SetSelectedConfiguration(_builtInConfigurations.FirstOrDefault() ?? BrataToConfiguration.Default);
             }
@@ -137,9 +138,10 @@ namespace BrataTo.Common.Configuration.Permissions
         /// A server configuration can be used by a client at least as new as its minimum version;
         /// one without a minimum version is damaged.
         /// </summary>
-        public bool GetConfigurationEnabled(int index)
+        public bool GetConfigurationEnabled(int index) => GetConfigurationEnabled(_localSummaries[index]);
+
+        private bool GetConfigurationEnabled(BrataToConfigurationSummary summary)
         {
-            var summary = _localSummaries[index];
             if (summary.IsModifiedCopy || IsBuiltIn(summary.ConfigurationId))
             {
                 return true;
