@@ -97,9 +97,10 @@ namespace BrataTo.Common.Main
                     null,
                     500);
 
-                // Routes the global navigation events into this session's batcher. Dispose resets
-                // the poster to null.
+                // Routes the global navigation events into this session's batcher and opts
+                // navigation in. Dispose resets the poster to null and opts navigation out.
                 TelemetryManager.SetNavigationEventPoster(_navigationTelemetryBatcher.Enqueue);
+                TelemetryManager.SetNavigationTracking(true);
             }
 
             //Cloud Navigator
@@ -175,10 +176,11 @@ namespace BrataTo.Common.Main
 
             if (_navigationTelemetryBatcher != null)
             {
-                // The sentinel is queued while the batcher is still live. The poster is then
-                // detached so no new events arrive before disposal.
+                // The sentinel is queued while the batcher is still live. Navigation is then opted
+                // out and the poster detached so no new events arrive before disposal.
                 _navigationTelemetryBatcher.EnqueueSentinel("navigation");
 
+                TelemetryManager.SetNavigationTracking(false);
                 TelemetryManager.SetNavigationEventPoster(null);
 
                 _navigationTelemetryBatcher.Dispose();

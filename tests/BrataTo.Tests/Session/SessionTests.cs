@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json.Nodes;
@@ -7,9 +8,13 @@ using BrataTo.Analysis;
 using BrataTo.Common.Configuration.Permissions;
 using BrataTo.Common.Licensing;
 using BrataTo.Common.Main;
+using BrataTo.Common.Telemetry;
 using BrataTo.Common.Telemetry.Cloud;
+using BrataTo.Core;
+using BrataTo.Excel.Main;
 using BrataTo.IdentityManagement;
 using BrataTo.IdentityManagement.Cloud;
+using BrataTo.Telemetry;
 using Xunit;
 
 namespace BrataTo.Tests.Session
@@ -214,5 +219,44 @@ namespace BrataTo.Tests.Session
             // A refused event is thrown, so the batcher keeps it queued.
             await Assert.ThrowsAsync<HttpRequestException>(() => telemetry.PostTelemetryAsync(new TelemetryPayload()));
         }
+
+        /// <summary>
+        /// A cloud session joined as the session factory joins it, under the add-in's context. Its
+        /// Dispose first shows the WPF logging-out popup, which Mono cannot load, so the test itself
+        /// opts navigation out and removes the poster afterwards.
+        /// </summary>
+        [Fact]
+        public void NavigationReachesTheCloudServerDuringASession() => UiThread.Run(async () =>
+        {
+            var serverData = SessionSupport.MakeServerData(OfficeAppType.Word, _server.CloudUrl, "bratato", "cloud");
+            var (client, strategy, _, features, http) = await SessionSupport.CreateClientAndStrategyAsync(serverData);
+            using var connection = new ConnectionManager(strategy, new ServerStatusChangeMonitor(client), client, serverData);
+            var addIn = new ExcelAddinServiceContext(new ExcelRibbonServiceContext(new QvsServiceProvider()));
+            _ = new SessionServiceContext(addIn.ServiceProvider, connection, new ConfigurationManager(connection, new ConfigurationNameValidator()),
+                features, cloudTelemetryService: new CloudTelemetryService(http));
+            try
+            {
+                string id = Guid.NewGuid().ToString();
+                var telemetry = new TelemetryClient();
+                // 21 moves back and forth make at least the 20 events on which the batcher sends.
+                for (int i = 0; i < 21; i++)
+                {
+                    telemetry.TrackNavigation(i % 2 == 0 ? NavigationLocation.Quality : NavigationLocation.Similarity, new Dictionary<string, string> { ["test"] = id });
+                }
+                string stored = "";
+                for (int wait = 0; wait < 40 && !stored.Contains(id); wait++)
+                {
+                    await Task.Delay(250);
+                    using var response = await http.SendRequestAsync("platform/v1/telemetry", HttpMethod.Get);
+                    stored = await response.Content.ReadAsStringAsync();
+                }
+                Assert.Contains(id, stored);
+            }
+            finally
+            {
+                TelemetryManager.SetNavigationTracking(false);
+                TelemetryManager.SetNavigationEventPoster(null);
+            }
+        });
     }
 }
