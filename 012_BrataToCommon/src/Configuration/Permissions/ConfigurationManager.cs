@@ -58,10 +58,10 @@ namespace BrataTo.Common.Configuration.Permissions
         }
 
         /// <summary>
-        /// Reads the server's configuration list. The selection stays when it still exists, else
-        /// the first built-in configuration is selected, as it is when the server's new version of
-        /// the selection is disabled. An unreachable server leaves the built-in ones and reports
-        /// the connection as lost.
+        /// Reads the server's configuration list. The selection stays, at the server's version, when
+        /// it still exists; else the first built-in configuration is selected, as it is when the
+        /// server's new version of the selection is disabled. An unreachable server leaves the
+        /// built-in ones and reports the connection as lost.
         /// </summary>
         public async Task LoadConfigurationsAsync(IWin32Window owner = null)
         {
