@@ -221,9 +221,9 @@ namespace BrataTo.Tests.Session
         }
 
         /// <summary>
-        /// A cloud session joined as the session factory joins it, under the add-in's context. Its
-        /// Dispose first shows the WPF logging-out popup, which Mono cannot load, so the test itself
-        /// opts navigation out and removes the poster afterwards.
+        /// A cloud session joined as the session factory joins it, under the add-in's context: its
+        /// navigations reach the server until it is disposed (its logging-out popup runs on the
+        /// test-only WPF stand-in). The finally resets the opt-in and poster if the test fails.
         /// </summary>
         [Fact]
         public void NavigationReachesTheCloudServerDuringASession() => UiThread.Run(async () =>
@@ -232,25 +232,33 @@ namespace BrataTo.Tests.Session
             var (client, strategy, _, features, http) = await SessionSupport.CreateClientAndStrategyAsync(serverData);
             using var connection = new ConnectionManager(strategy, new ServerStatusChangeMonitor(client), client, serverData);
             var addIn = new ExcelAddinServiceContext(new ExcelRibbonServiceContext(new QvsServiceProvider()));
-            _ = new SessionServiceContext(addIn.ServiceProvider, connection, new ConfigurationManager(connection, new ConfigurationNameValidator()),
+            var session = new SessionServiceContext(addIn.ServiceProvider, connection, new ConfigurationManager(connection, new ConfigurationNameValidator()),
                 features, cloudTelemetryService: new CloudTelemetryService(http));
             try
             {
-                string id = Guid.NewGuid().ToString();
                 var telemetry = new TelemetryClient();
-                // 21 moves back and forth make at least the 20 events on which the batcher sends.
-                for (int i = 0; i < 21; i++)
+                using var reader = _server.NewManager(_server.CloudUrl);
+                async Task<bool> NavigateAndFindAtServerAsync()
                 {
-                    telemetry.TrackNavigation(i % 2 == 0 ? NavigationLocation.Quality : NavigationLocation.Similarity, new Dictionary<string, string> { ["test"] = id });
+                    string id = Guid.NewGuid().ToString();
+                    // 21 moves back and forth make at least the 20 events on which the batcher sends.
+                    for (int i = 0; i < 21; i++)
+                    {
+                        telemetry.TrackNavigation(i % 2 == 0 ? NavigationLocation.Quality : NavigationLocation.Similarity, new Dictionary<string, string> { ["test"] = id });
+                    }
+                    string stored = "";
+                    for (int wait = 0; wait < 20 && !stored.Contains(id); wait++)
+                    {
+                        await Task.Delay(250);
+                        using var response = await reader.SendRequestAsync("platform/v1/telemetry", HttpMethod.Get);
+                        stored = await response.Content.ReadAsStringAsync();
+                    }
+                    return stored.Contains(id);
                 }
-                string stored = "";
-                for (int wait = 0; wait < 40 && !stored.Contains(id); wait++)
-                {
-                    await Task.Delay(250);
-                    using var response = await http.SendRequestAsync("platform/v1/telemetry", HttpMethod.Get);
-                    stored = await response.Content.ReadAsStringAsync();
-                }
-                Assert.Contains(id, stored);
+
+                Assert.True(await NavigateAndFindAtServerAsync());
+                session.Dispose();
+                Assert.False(await NavigateAndFindAtServerAsync());
             }
             finally
             {
