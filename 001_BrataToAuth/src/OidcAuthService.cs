@@ -109,9 +109,25 @@ namespace BrataTo.Auth
                 ["refresh_token"] = tokenInfo?.RefreshToken
             };
 
-            // Relies on ProviderInformation already being loaded by an earlier login or refresh,
-            // since this method does not run discovery itself.
-            var response = await _httpClient.PostAsync(_oidcClient.Options.ProviderInformation.EndSessionEndpoint,
+            // Uses ProviderInformation loaded by an earlier login or refresh, or runs discovery
+            // when none has been loaded in this process.
+            var endSessionEndpoint = _oidcClient.Options.ProviderInformation?.EndSessionEndpoint;
+            if (_oidcClient.Options.ProviderInformation == null)
+            {
+                var disco = await _httpClient.GetDiscoveryDocumentAsync(new DiscoveryDocumentRequest
+                {
+                    Address = Config.Authority,
+                    Policy = _oidcClient.Options.Policy.Discovery
+                });
+                if (disco.IsError)
+                {
+                    throw new Exception(@"Failed to logout user. Error: " + disco.Error);
+                }
+
+                endSessionEndpoint = disco.EndSessionEndpoint;
+            }
+
+            var response = await _httpClient.PostAsync(endSessionEndpoint,
                 new FormUrlEncodedContent(tokenRequest));
 
             if (!response.IsSuccessStatusCode)

@@ -123,6 +123,12 @@ public class AuthTests
         await Assert.ThrowsAsync<Exception>(() => service.LogoutSilentlyAsync());
         Assert.StartsWith("/idp/logout client_id=cid&refresh_token=r-1", idp.Posts[1]);
         Assert.NotNull(storage.Value);
+
+        // After a restart no discovery has run yet; logout runs it and still reaches the provider.
+        using var restarted = OidcAuthServiceBuilder.Create().WithAuthority(idp.Authority).WithClientId("cid").WithRedirectUri("http://127.0.0.1:7890/cb")
+            .WithTokenStorage(storage).WithBrowser(browser).Build();
+        await Assert.ThrowsAsync<Exception>(() => restarted.LogoutSilentlyAsync());
+        Assert.StartsWith("/idp/logout client_id=cid&refresh_token=r-1", idp.Posts[2]);
     }
 
     [Fact]
