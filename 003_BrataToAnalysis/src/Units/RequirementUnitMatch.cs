@@ -42,10 +42,11 @@ namespace BrataTo.Analysis.Units
         /// <returns>A new RequirementUnitMatch instance with details of the unit.</returns>
         public RequirementUnitMatch ToSnapshotModel(System.Func<string, string> getRequirementText)
         {
-            // The snapshot copies only UnitMatches, so RequirementId, OfficeId and DisplayId stay
+            // The snapshot copies RequirementId and UnitMatches, so OfficeId and DisplayId stay
             // null in it.
             return new RequirementUnitMatch()
             {
+                RequirementId = this.RequirementId,
                 UnitMatches = this.UnitMatches.Select(triggerWord =>
                     {
                         // Text is looked up by OfficeId, which every requirement has, once per

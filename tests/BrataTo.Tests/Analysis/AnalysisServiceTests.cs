@@ -144,6 +144,8 @@ namespace BrataTo.Tests.Analysis
                 "CreateSnapshotPayload", session.Manager, session.Doc, session.Configurations, properties);
             Assert.Equal((80, 4, documentId), (payload.Data.TermConsistencyStrength.Min, payload.SummaryData.RequirementCount, payload.Source.DocumentId));
             Assert.Equal("ms|ms", string.Join("|", payload.Data.Units.SelectMany(u => u.RequirementUnitMatches).SelectMany(m => m.UnitMatches).Select(w => w.Word)));
+            Assert.Equal(results.FoundUnits.SelectMany(u => u.RequirementUnitMatches).Select(m => m.RequirementId),
+                payload.Data.Units.SelectMany(u => u.RequirementUnitMatches).Select(m => m.RequirementId));
 
             using var http = _server.NewManager(_server.CloudUrl);
             var response = await new SnapshotClient(http).PostSnapshotAsync(payload);
