@@ -125,7 +125,7 @@ namespace BrataTo.Word.RequirementMarking.Finder
             {
                 // For example, "Sha" becomes "Sh". An opening of one character is kept as it is,
                 // and a blank result is dropped.
-                int lastCharIndex = substring.Length - 1;
+                int lastCharIndex = Math.Max(substring.Length - 1, 0);
                 string substringMinusLastChar = substring.Substring(0, lastCharIndex);
                 var substringMinusLastCharParaCount = requirementParagraphs.Any(pgph => pgph.StartsWith(substringMinusLastChar, StringComparison.Ordinal));
 
