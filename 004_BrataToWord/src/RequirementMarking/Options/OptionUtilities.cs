@@ -85,9 +85,9 @@ namespace BrataTo.Word.RequirementMarking.Options
             return null;
         }
 
-        public static bool WithInTable(Selection selection) => selection[WdInformation.wdWithInTable];
+        public static bool WithInTable(Selection selection) => (bool)selection.Information[WdInformation.wdWithInTable];
 
-        public static bool IsTableRelated(Range range) => range.Tables.Count > 0 || range[WdInformation.wdWithInTable];
+        public static bool IsTableRelated(Range range) => range.Tables.Count > 0 || (bool)range.Information[WdInformation.wdWithInTable];
 
 
 
