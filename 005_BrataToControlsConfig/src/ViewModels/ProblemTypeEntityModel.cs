@@ -130,13 +130,15 @@ namespace BrataTo.Controls.Config.ViewModels
             string newStruct = (string)e.Parameter;
             UpdateExample(Phrases[SelectedPhraseIndex], false);
             Phrases[SelectedPhraseIndex] = newStruct;
+            UpdateExample(newStruct, true);
         }
 
         public void SaveEditCmdCanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
             string newPhrase = (e.Parameter as string)?.Trim() ?? string.Empty;
             bool canExecute =
-                !string.IsNullOrWhiteSpace(newPhrase)
+                SelectedPhraseIndex >= 0 && SelectedPhraseIndex < Phrases.Count
+                && !string.IsNullOrWhiteSpace(newPhrase)
                 && !Phrases.Contains(newPhrase)
                 && !ExclusionModels.Any(m => m.Phrases.Contains(newPhrase));
             e.CanExecute = canExecute;
@@ -308,7 +310,9 @@ namespace BrataTo.Controls.Config.ViewModels
                 return EPhraseListModifyResult.DuplicateExternal;
             }
 
+            UpdateExample(Phrases[index], false);
             Phrases[index] = text;
+            UpdateExample(text, true);
             return EPhraseListModifyResult.Ok;
         }
 
