@@ -114,7 +114,7 @@ namespace BrataTo.Core
                     if (paramType.IsAssignableFrom(arg.GetType()))
                     {
                         param = arg;
-                        pci++;
+                        pci = j + 1;
                         break;
                     }
                 }
