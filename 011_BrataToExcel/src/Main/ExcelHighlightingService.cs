@@ -655,8 +655,10 @@ namespace BrataTo.Excel.Main
         public void HighlightPhrases(string requirementId,
             IReadOnlyList<Span> phraseInstanceSpans, Color color)
         {
-            // No-op if already highlighted this requirement instance (same Excel range key)
-            if (string.Equals(requirementId, _highlightedID))
+            // No-op if the same spans and color are already highlighted on this requirement
+            var highlightKey = BuildHighlightKey(requirementId,
+                new Dictionary<Color, IReadOnlyList<Span>> { [color] = phraseInstanceSpans });
+            if (_highlightKey != null && string.Equals(_highlightKey, highlightKey, StringComparison.Ordinal))
                 return;
 
             // Clear existing highlighting
@@ -668,6 +670,7 @@ namespace BrataTo.Excel.Main
             // Phrase highlights are underlined; template phrases below are not.
             HighlightPhrases(requirementRange, phraseInstanceSpans, ole, true);
             _highlightedID = requirementId;
+            _highlightKey = highlightKey;
         }
 
         /// <inheritdoc/>

@@ -240,6 +240,10 @@ namespace BrataTo.Tests.Excel
             Assert.Equal((true, true, false), ((bool)chars[5, 10].Font.Bold, (bool)chars[5, 4].Font.Italic, (bool)chars[16, 3].Font.Bold));
             Assert.Equal((double)ColorTranslator.ToOle(Color.Red), (double)chars[5, 10].Font.Color);
 
+            // Another phrase of the same requirement replaces the first highlight.
+            highlighting.HighlightPhrases(id, new[] { new Span(15, 20) }, Color.Blue);
+            Assert.Equal((false, true), ((bool)chars[5, 10].Font.Bold, (bool)chars[16, 5].Font.Bold));
+
             highlighting.ClearHighlighting();
             Assert.False((bool)chars[1, R1.Length].Font.Bold);
             Assert.Equal((true, false), ((bool)chars[5, 4].Font.Italic, (bool)chars[9, 6].Font.Italic));
