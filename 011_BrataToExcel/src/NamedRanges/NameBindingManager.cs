@@ -265,7 +265,7 @@ namespace BrataTo.Excel.NamedRanges
                 }
             }
 
-            _workbook.Saved = save_state;
+            _workbook.Saved = save_state && remove_list.Count == 0;
 
             if (remove_list.Count > 0)
                 RequirementsRemoved?.Invoke(this, remove_list);

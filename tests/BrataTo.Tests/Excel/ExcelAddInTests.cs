@@ -113,8 +113,10 @@ namespace BrataTo.Tests.Excel
             book.Mark("B2:C3");
             var eraser = book.Get<IMarkingEraser>();
             book["B3:C3"].Select();
+            book.Book.Saved = true;
             eraser.EraseSelectedMarks();
             Assert.Equal(new[] { "B2" }, Marked(book));
+            Assert.False(book.Book.Saved);
             eraser.EraseAllMarks();
             Assert.Empty(book.Names.GetAllItems());
             Assert.Empty(book.Book.Names.Cast<Name>());
