@@ -105,8 +105,12 @@ namespace BrataTo.Excel.RequirementMarking
             
             // Only visible cells are passed on, so rows or columns hidden by filters are never
             // marked.
-            var visibleRange = this._window.RangeSelection
-                .SpecialCells(Excel.XlCellType.xlCellTypeVisible);
+            // A single selected cell is used as is, since SpecialCells would widen it to the
+            // whole used range.
+            var selection = this._window.RangeSelection;
+            var visibleRange = Convert.ToInt64(selection.CountLarge) == 1
+                ? selection
+                : selection.SpecialCells(Excel.XlCellType.xlCellTypeVisible);
 
             IReadOnlyList<Excel.Range> markedLocs = this._markingOptions[index].LocsToMark(_owningWindow, visibleRange);
 

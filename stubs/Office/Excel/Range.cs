@@ -41,6 +41,7 @@ namespace Microsoft.Office.Interop.Excel
         public int Count => _mode == RangeMode.Columns ? Blocks.Sum(a => a[3] - a[1] + 1)
             : _mode == RangeMode.Rows ? Blocks.Sum(a => a[2] - a[0] + 1)
             : Blocks.Sum(a => (a[2] - a[0] + 1) * (a[3] - a[1] + 1));
+        public object CountLarge => (long)Count;
 
         public Range Cells => new Range(Worksheet, Blocks);
         public Range Columns => new Range(Worksheet, Blocks, RangeMode.Columns);
