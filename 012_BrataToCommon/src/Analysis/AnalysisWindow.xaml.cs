@@ -13,6 +13,7 @@ namespace BrataTo.Common.Analysis
     internal sealed partial class AnalysisWindow : Window
     {
         private readonly AnalysisBackgroundWorker _analysisBackgroundWorker;
+        private bool _cancelRequested;
         private static readonly log4net.ILog _logger = log4net.LogManager.GetLogger(typeof(AnalysisWindow));
 
         /// <summary>
@@ -54,7 +55,7 @@ namespace BrataTo.Common.Analysis
             // only set while it is still shown.
             if (IsVisible)
             {
-                DialogResult = true;
+                DialogResult = !_cancelRequested;
                 Close();
             }
         }
@@ -122,6 +123,7 @@ namespace BrataTo.Common.Analysis
             {
                 // Cancelling only signals the worker; the window closes after the pending checks
                 // return.
+                _cancelRequested = true;
                 _analysisBackgroundWorker.Cancel();
             }
             catch (Exception unknownException)
