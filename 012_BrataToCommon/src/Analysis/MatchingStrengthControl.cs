@@ -102,6 +102,7 @@ namespace BrataTo.Common.Analysis
                     if (_matchingStrengthTextBoxValue < this.MinimumStrength)
                     {
                         matchingStrengthTextBox.Text = this.MinimumStrength.ToString(CultureInfo.InvariantCulture);
+                        _matchingStrengthTextBoxValue = this.MinimumStrength;
                     }
                     else if (_matchingStrengthTextBoxValue > _maximumStrength)
                     {
