@@ -1212,7 +1212,9 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
         #region IQvsView implementation
 
         // Inherited from IDisposable.
-        void IDisposable.Dispose()
+        void IDisposable.Dispose() => Dispose();
+
+        private void ReleaseRewriteResources()
         {
             // Listeners are removed before the batcher is disposed, so a late expansion cannot
             // enqueue into a disposed batcher.
@@ -1271,6 +1273,7 @@ namespace BrataTo.Common.Analysis.QualityAnalysis {
         {
             if (disposing)
             {
+                ReleaseRewriteResources();
                 // This relies on Setup having run, because the selection provider and list are
                 // assigned there.
                 _selectionProvider.SelectionChanged -= RequirementsModel_RequirementsSelectionChanged;
