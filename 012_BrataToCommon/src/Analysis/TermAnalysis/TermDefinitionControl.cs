@@ -97,6 +97,11 @@ namespace BrataTo.Common.Analysis.TermAnalysis
 
         private void TextBoxTextChanged(object sender, EventArgs e)
         {
+            // Clearing the placeholder on focus leaves the box empty and is not an edit.
+            if (definitionRichTextBox.Focused && definitionRichTextBox.TextLength > 0)
+            {
+                IsDefinitionModified = true;
+            }
             btnSave.Enabled = true;
         }
 
