@@ -32,6 +32,7 @@ namespace BrataTo.Common.Controls
         private TableLayoutPanel tblError;
 
         private static readonly ILog _logger = LogManager.GetLogger(typeof(StartUpControl));
+        private bool _isErrorState;
 
 
         public StartUpControl()
@@ -66,6 +67,7 @@ namespace BrataTo.Common.Controls
             lblStartingText.Visible = true;
             picStartUpSpinner.Visible = true;
             pnlError.Visible = false;
+            _isErrorState = false;
             // The designer text is a format string that is replaced here, so the product name is
             // filled in only on the first call; later calls format text that has no placeholder
             // left.
@@ -80,20 +82,22 @@ namespace BrataTo.Common.Controls
             // VisibleChanged.
             picStartUpSpinner.Enabled = false;
             pnlError.Visible = true;
+            _isErrorState = true;
         }
 
         public bool IsErrorState()
         {
-            // Visible reports false while any parent is hidden, so this returns false whenever the
-            // control itself is not shown, even after UpdateComponentsForError.
-            return pnlError.Visible;
+            // Visible reports false while any parent is hidden, so the state is tracked separately.
+            return _isErrorState;
         }
 
         public void UpdateComponentsForSuccess()
         {
             lblStartingText.Visible = true;
             picStartUpSpinner.Visible = true;
+            picStartUpSpinner.Enabled = this.Visible;
             pnlError.Visible = false;
+            _isErrorState = false;
         }
 
         private void btnSaveLogFiles_Click(object sender, EventArgs e)
