@@ -975,7 +975,7 @@ namespace BrataTo.Common.Main {
                     await CreateSnapshot();
                 } catch (Exception ex) {
                     _logger.ErrorFormat("Encountered an error creating snapshot: {0}", ex);
-                    throw;
+                    DebugHelper.HandleUnknownException(ex, _logger, "btnCreateSnapshot_ClickAsync");
                 }
             }
         }
