@@ -341,7 +341,7 @@ namespace BrataTo.Common.Main.Views
         /// <summary>
         /// ID of the selected configuration.
         /// </summary>
-        public string SelectedConfigurationId => _configurationManager.SelectedConfiguration.ConfigurationId;
+        public string SelectedConfigurationId => _configurationManager.SelectedConfiguration?.ConfigurationId;
         /// <summary>
         /// ShowUserInfo reads all licence details through this property.
         /// </summary>
