@@ -18,7 +18,8 @@ namespace BrataTo.Common.Utils
                 // once, after the given quiet period following the last call.
                 timer?.Dispose();
                 timer = null;
-                timer = new Timer(_ =>
+                Timer self = null;
+                self = timer = new Timer(_ =>
                 {
                     // The timer fires on a thread-pool thread, so a live Control sender gets the
                     // handler marshalled to its UI thread; any other sender is handled on the
@@ -32,8 +33,8 @@ namespace BrataTo.Common.Utils
                     {
                         eventHandler?.Invoke(sender, e);
                     }
-                    timer?.Dispose();
-                    timer = null;
+                    self?.Dispose();
+                    Interlocked.CompareExchange(ref timer, null, self);
                 }, null, milliseconds, Timeout.Infinite);
             };
         }
@@ -56,7 +57,8 @@ namespace BrataTo.Common.Utils
                 // shared, so a late callback can still read the newest sender and args.
                 timer?.Dispose();
                 timer = null;
-                timer = new Timer(_ =>
+                Timer self = null;
+                self = timer = new Timer(_ =>
                 {
                     var ctrl = lastSender as Control;
                     if (ctrl != null && !ctrl.IsDisposed)
@@ -67,8 +69,8 @@ namespace BrataTo.Common.Utils
                     {
                         eventHandler?.Invoke(lastSender, lastArgs);
                     }
-                    timer?.Dispose();
-                    timer = null;
+                    self?.Dispose();
+                    Interlocked.CompareExchange(ref timer, null, self);
                 }, null, milliseconds, Timeout.Infinite);
             };
         }
@@ -84,11 +86,12 @@ namespace BrataTo.Common.Utils
             {
                 timer?.Dispose();
                 timer = null;
-                timer = new Timer(_ =>
+                Timer self = null;
+                self = timer = new Timer(_ =>
                 {
                     action?.Invoke();
-                    timer?.Dispose();
-                    timer = null;
+                    self?.Dispose();
+                    Interlocked.CompareExchange(ref timer, null, self);
                 }, null, milliseconds, Timeout.Infinite);
             };
         }
