@@ -110,7 +110,8 @@ namespace BrataTo.Common.Utils
             StringBuilder hasPopupText = new StringBuilder(capacity);
 
             // Only these exact flag combinations are expanded into comma-joined names; any other
-            // value, including other multi-bit combinations, is passed to the system as is.
+            // value is passed to the system as is, except that an invisible flag combined with
+            // other flags is named separately.
             if (stateBit == (MSAAStateConstants.STATE_SYSTEM_SIZEABLE | MSAAStateConstants.STATE_SYSTEM_MOVEABLE | MSAAStateConstants.STATE_SYSTEM_FOCUSABLE))
             {
                 // should combine into "focusable, sizeable, moveable"
@@ -145,6 +146,12 @@ namespace BrataTo.Common.Utils
             }
 
             StringBuilder stateText = new StringBuilder(capacity);
+            if ((stateBit & MSAAStateConstants.STATE_SYSTEM_INVISIBLE) != 0 && stateBit != MSAAStateConstants.STATE_SYSTEM_INVISIBLE)
+            {
+                NativeMethods.GetStateText(stateBit & ~MSAAStateConstants.STATE_SYSTEM_INVISIBLE, stateText, (uint)stateText.Capacity);
+                NativeMethods.GetStateText(MSAAStateConstants.STATE_SYSTEM_INVISIBLE, invisibleText, (uint)invisibleText.Capacity);
+                return stateText + "," + invisibleText;
+            }
             NativeMethods.GetStateText(stateBit, stateText, (uint)stateText.Capacity);
             return stateText.ToString();
         }
