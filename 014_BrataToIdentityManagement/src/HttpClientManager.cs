@@ -58,6 +58,10 @@ namespace BrataTo.IdentityManagement
             {
                 _logger.DebugFormat("Received Server URL with non HTTPS scheme {0}, changing scheme to HTTPS", baseUri);
                 serverBaseAddress.Scheme = Uri.UriSchemeHttps;
+                if (u.IsDefaultPort)
+                {
+                    serverBaseAddress.Port = -1;
+                }
             }
 
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
@@ -198,6 +202,7 @@ namespace BrataTo.IdentityManagement
                 if (!response.IsSuccessStatusCode)
                 {
                     _logger.ErrorFormat("Http response indicates non-success. {0} ({1})", response.StatusCode, response.ReasonPhrase);
+                    response.EnsureSuccessStatusCode();
                 }
                 using (Stream responseStream = await response.Content.ReadAsStreamAsync()
                     .ConfigureAwait(false))

@@ -32,7 +32,7 @@ public class IdentityTests
     [Fact]
     public async Task ManagerSendsHttpsJsonWithClientHeadersAndBearerToken()
     {
-        var server = new FakeServer(HttpStatusCode.BadRequest, "{\"tenantPortal\":{\"url\":\"https://portal.test\"}}");
+        var server = new FakeServer(HttpStatusCode.OK, "{\"tenantPortal\":{\"url\":\"https://portal.test\"}}");
         using var manager = server.Manager();
         manager.SetTokenProvider(new TokenProvider { Jwt = Jwt.Active(("sub", "ann")) });
 
@@ -46,6 +46,12 @@ public class IdentityTests
         Assert.Equal(("Word", "7.1.0"), (request.Headers.GetValues("Client-Type").Single(), request.Headers.GetValues("Client-Version").Single()));
         Assert.Equal(("Bearer", "ann"), (request.Headers.Authorization.Scheme, new JwtSecurityToken(request.Headers.Authorization.Parameter).Subject));
         Assert.Throws<ArgumentException>(() => manager.MakeRequest("x", HttpMethod.Post, null, "{\"a\":1}"));
+
+        // A refusal is an error, not data; a plain http address without a port goes to the https port.
+        var refusing = new FakeServer(HttpStatusCode.BadRequest, "{}");
+        using var refusingManager = refusing.Manager("http://127.0.0.1/x");
+        await Assert.ThrowsAsync<HttpRequestException>(() => refusingManager.SendRequestAndDeserializeAsync<ServerConfigResponse>("platform/x", HttpMethod.Get));
+        Assert.Equal("https://127.0.0.1/platform/x", refusing.Last.RequestUri.AbsoluteUri);
     }
 
     [Fact]
