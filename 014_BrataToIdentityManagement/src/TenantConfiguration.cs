@@ -48,9 +48,8 @@ namespace BrataTo.IdentityManagement
 
         public bool Equals(Api other)
         {
-            // Schema versions compare as sets, one way only: ["1","2"] equals ["2","1","3"], but
-            // not the other way round, and duplicates make ["1","1"] unequal to ["1"].
-            return this.AnalysisPathPattern == other.AnalysisPathPattern && System.Linq.Enumerable.Count(System.Linq.Enumerable.Intersect(this.ConfigurationSchemaVersion, other.ConfigurationSchemaVersion)) == this.ConfigurationSchemaVersion.Count && this.SessionPathPattern == other.SessionPathPattern;
+            // Schema versions compare as sets: order and duplicates are ignored.
+            return this.AnalysisPathPattern == other.AnalysisPathPattern && new System.Collections.Generic.HashSet<string>(this.ConfigurationSchemaVersion).SetEquals(other.ConfigurationSchemaVersion) && this.SessionPathPattern == other.SessionPathPattern;
         }
     }
 
@@ -86,9 +85,8 @@ namespace BrataTo.IdentityManagement
         /// </summary>
         public bool Equals(Auth other)
         {
-            // Vsto and Hint use ==, which for these classes is reference equality, so two equal
-            // but separately deserialized values compare unequal.
-            return this.Domain == other.Domain && this.AuthorizationEndpointPattern == other.AuthorizationEndpointPattern && this.EndSessionEndpointPattern == other.EndSessionEndpointPattern && this.DesktopClientId == other.DesktopClientId && this.DesktopRedirectUri == other.DesktopRedirectUri && this.TokenEndpointPattern == other.TokenEndpointPattern && this.Policy == other.Policy && this.Authority == other.Authority && this.Vsto == other.Vsto && this.Hint == other.Hint;
+            // Vsto and Hint compare by value through their IEquatable implementations; null equals only null.
+            return this.Domain == other.Domain && this.AuthorizationEndpointPattern == other.AuthorizationEndpointPattern && this.EndSessionEndpointPattern == other.EndSessionEndpointPattern && this.DesktopClientId == other.DesktopClientId && this.DesktopRedirectUri == other.DesktopRedirectUri && this.TokenEndpointPattern == other.TokenEndpointPattern && this.Policy == other.Policy && this.Authority == other.Authority && System.Collections.Generic.EqualityComparer<VstoAuthProperties>.Default.Equals(this.Vsto, other.Vsto) && System.Collections.Generic.EqualityComparer<TenantHint>.Default.Equals(this.Hint, other.Hint);
         }
     }
 
