@@ -207,7 +207,6 @@ namespace Microsoft.Office.Interop.Word
         public Range Range => _range.Duplicate;
         public WdStoryType StoryType => WdStoryType.wdMainTextStory;
         public RangeInformation Information => _range.Information;
-        public bool this[WdInformation Type] => _range[Type];
         public Paragraphs Paragraphs => _range.Paragraphs;
         public Tables Tables => _range.Tables;
         public ContentControls ContentControls => _range.ContentControls;

@@ -57,9 +57,6 @@ namespace Microsoft.Office.Interop.Word
         public Find Find => new Find(this);
         public RangeInformation Information => new RangeInformation(this);
 
-        /// <summary>Information as a flag (callers index the range directly).</summary>
-        public bool this[WdInformation Type] => (bool)Information[Type];
-
         public Tables Tables => new Tables(Document.TableList.Where(Overlaps).ToList());
         public Cells Cells => new Cells(Document.TableList.SelectMany(t => t.AllCells()).Where(c => c.Overlaps(StartPos, EndPos)).ToList());
         public Rows Rows => new Rows(Document.TableList.SelectMany(t => t.RowList()).Where(r => r.Range.Overlaps(this)).ToList());

@@ -29,7 +29,7 @@ namespace BrataTo.Word.RequirementMarking.Options
         {
             // Duplicate is expanded, so the user's selection is not moved.
             Range rng = selection.Range.Duplicate;
-            if (selection[WdInformation.wdWithInTable])
+            if ((bool)selection.Information[WdInformation.wdWithInTable])
             {
                 // A caret or plain selection inside one cell marks that whole cell.
                 if ((selection.Type == WdSelectionType.wdSelectionIP || selection.Type == WdSelectionType.wdSelectionNormal) && (selection.Cells.Count == 1))
