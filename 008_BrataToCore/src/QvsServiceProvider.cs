@@ -99,7 +99,7 @@ namespace BrataTo.Core
             // The interface key is added first; if the concrete key then fails, the interface
             // registration stays in place.
             AddService(typeof(Ts), service);
-            return (Ti)service;
+            return service;
         }
 
         public T CreateAndAddService<T>(params object[] providedParams)

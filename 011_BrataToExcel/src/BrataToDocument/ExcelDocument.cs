@@ -39,7 +39,7 @@ namespace BrataTo.Excel.BrataToDocument {
 			// The removal notification carries only office IDs, so each removed requirement is
 			// reduced to its OfficeId.
 			string[] officeIds = e.Select(r => r.OfficeId).ToArray();
-			NotifyContentRemoved((IReadOnlyList<string>)officeIds, affectsCorpus: false);
+			NotifyContentRemoved(officeIds, affectsCorpus: false);
 		}
 
 		public override string DocumentName => _workbook.Name;

@@ -114,7 +114,7 @@ namespace BrataTo.Excel.Main
             {
                 // ActiveCell is released in finally whether or not the handler succeeds, so no COM
                 // reference is held.
-                cell = (Range)_excelApplication.ActiveCell;
+                cell = _excelApplication.ActiveCell;
                 _highlightingService.HandleCellEditStart(cell);
 
             }

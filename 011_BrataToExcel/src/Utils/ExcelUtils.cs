@@ -48,7 +48,7 @@ namespace BrataTo.Excel.Utils
         /// </summary>
         public static void SetFocusToExcelGrid(Microsoft.Office.Interop.Excel.Application app)
         {
-            NativeMethods.SetForegroundWindow((IntPtr)NativeMethods.GetDesktopWindow());
+            NativeMethods.SetForegroundWindow(NativeMethods.GetDesktopWindow());
             NativeMethods.SetForegroundWindow((IntPtr)app.Hwnd);
         }
 

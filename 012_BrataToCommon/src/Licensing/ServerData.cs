@@ -204,7 +204,7 @@ namespace BrataTo.Common.Licensing
             {
                 System.Windows.Window serverSettingsErrorWindow = new BrataTo.Controls.WpfControls.ErrorWindow(new Configuration.Authentication.ServerSettingsError(), "Server Settings Error");
                 // Passing no host window leaves placement to the provider's fallback.
-                BrataTo.Controls.HostWindowProvider.CenterOnHost(serverSettingsErrorWindow, (System.Windows.Forms.IWin32Window)null);
+                BrataTo.Controls.HostWindowProvider.CenterOnHost(serverSettingsErrorWindow, null);
                 serverSettingsErrorWindow.ShowDialog();
                 serverData = null;
             }

@@ -2,7 +2,6 @@ using BrataTo.Analysis.AnalysisArtifacts;
 using BrataTo.IdentityManagement;
 using BrataTo.Snapshots.Models;
 using System;
-using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -22,9 +21,8 @@ namespace BrataTo.Common.Analysis.Snapshots
 
         public async Task<CreateSnapshotResponse> PostSnapshotAsync(SnapshotRequestPayload snapshotRequest)
         {
-            // The null cast picks the overload taking a header or query dictionary; none are sent,
-            // only the payload body.
-            return await _httpClientService.SendRequestAndDeserializeAsync<CreateSnapshotResponse>(SNAPSHOTS_ENDPOINT, HttpMethod.Post, (Dictionary<string, string>)null, snapshotRequest);
+            // No query parameters are sent, only the payload body.
+            return await _httpClientService.SendRequestAndDeserializeAsync<CreateSnapshotResponse>(SNAPSHOTS_ENDPOINT, HttpMethod.Post, null, snapshotRequest);
         }
     }
 }
