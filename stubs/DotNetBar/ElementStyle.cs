@@ -56,8 +56,7 @@ namespace DevComponents.DotNetBar
         /// <summary>A new style with the same settings (the font object is shared).</summary>
         public ElementStyle Copy()
         {
-            var copy = (ElementStyle)MemberwiseClone();
-            return copy;
+            return (ElementStyle)MemberwiseClone();
         }
     }
 

@@ -303,9 +303,7 @@ namespace BrataTo.Word.Main
             WordWindowServiceContext windowContext = new WordWindowServiceContext(documentContextHandle, context);
 
             // The controller holds the shared document context and this window's own context.
-            var ret = new WordRibbonController(contextId, documentId, documentContextHandle.Context, windowContext);
-
-            return ret;
+            return new WordRibbonController(contextId, documentId, documentContextHandle.Context, windowContext);
         }
     }
 }

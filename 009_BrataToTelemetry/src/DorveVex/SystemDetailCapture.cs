@@ -20,11 +20,9 @@ namespace DorveVex
         /// </summary>
         public static HostSystem GetHostSystem()
         {
-            var hostSystem = new HostSystem(
+            return new HostSystem(
                 GetGuid(),
                 CaptureSystemDetails());
-
-            return hostSystem;
         }
 
         /// <summary>

@@ -912,8 +912,7 @@ namespace BrataTo.Common.Main {
 
             _logger.DebugFormat("Analysis dialog result: {0}", dialogResult);
             if (dialogResult == true) {
-                AnalysisResults results = analysisForm.GetAnalysisResults();
-                return results;
+                return analysisForm.GetAnalysisResults();
             }
 
             return null;
