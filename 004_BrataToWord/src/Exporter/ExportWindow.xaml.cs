@@ -85,8 +85,8 @@ namespace BrataTo.Word.Exporter
 
         private void ExportRequirements(IRequirementExporter exporter) {
             var requirements = GetRequirementsFromDoc(_doc);
-            // Null entries from failed or empty controls still count toward Any and the exported
-            // count.
+            // Controls that yield no text are left out, so they count toward neither Any nor the
+            // exported count.
             if (requirements.Any()) {
                 exporter.ExportRequirementsToFile(requirements, txtFilename.Text);
                 QvsMessageDialog.ShowSuccessDialog("Export file created successfully.", "Export", owner: this.AsOwner());
