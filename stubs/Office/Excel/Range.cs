@@ -223,6 +223,9 @@ namespace Microsoft.Office.Interop.Excel
 
         public Range SpecialCells(XlCellType Type, object Value = null)
         {
+            // As in Excel, a single cell stands for the sheet's used range.
+            if (Count == 1 && Worksheet.UsedRange.Count > 1)
+                return Worksheet.UsedRange.SpecialCells(Type, Value);
             if (Type == XlCellType.xlCellTypeVisible)
                 return this;
             var keys = StoredKeys().Where(k => (Worksheet.Peek(k[0], k[1])?.Value != null) == (Type == XlCellType.xlCellTypeConstants)).ToList();

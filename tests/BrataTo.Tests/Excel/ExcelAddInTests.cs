@@ -61,6 +61,8 @@ namespace BrataTo.Tests.Excel
         public async Task MarkingSelectedCellsNamesEachFilledUnmarkedCellOnce()
         {
             using var book = await OpenAsync();
+            book.Mark("B2");
+            Assert.Equal(new[] { "B2" }, Marked(book));
             book.Mark("B2:C3");
             Assert.Equal(new[] { "B2", "B3", "C3" }, Marked(book));
             Assert.Equal(3, book.Context.GetRequired<RequirementsModel<NameBinding>>().Count);
