@@ -45,6 +45,7 @@ namespace BrataTo.Common.Analysis
         private readonly IRequirementsModel _requirementsModel;
         private readonly ConfigurationManager _configurationManager;
         private DocPipeline _pipeline;
+        private readonly object _pipelineLock = new();
         private bool _disposed;
 
 
@@ -126,11 +127,15 @@ namespace BrataTo.Common.Analysis
             ThrowExceptionIfDisposed();
             string cfg = PreProcessConfig(e.Configuration);
 
-            // The current pipeline is replaced as a whole. All requirements are then pushed again
-            // so the new pipeline holds the document's current set.
-            _pipeline?.Dispose();
-            _pipeline = new DocPipeline(cfg, IOMode.Utf8, AnalysisFeatures());
-            PushExistingRequirements();
+            // The current pipeline is replaced as a whole, once no background call is using it.
+            // All requirements are then pushed again so the new pipeline holds the document's
+            // current set.
+            lock (_pipelineLock)
+            {
+                _pipeline?.Dispose();
+                _pipeline = new DocPipeline(cfg, IOMode.Utf8, AnalysisFeatures());
+                PushExistingRequirements();
+            }
         }
 
         private void PushExistingRequirements()
@@ -165,7 +170,7 @@ namespace BrataTo.Common.Analysis
             // running, it is not interrupted.
             QualityAnalysisResult result = await Task.Run(() =>
             {
-                using Stream stream = _pipeline.QualityAnalysisStream();
+                using Stream stream = WithPipeline(pipeline => pipeline.QualityAnalysisStream());
                 return JsonSerializer.Deserialize<QualityAnalysisResult>(
                     stream, SERIALIZER_OPTIONS);
             }, cancellationToken);
@@ -185,7 +190,7 @@ namespace BrataTo.Common.Analysis
             ThrowExceptionIfDisposed();
             List<RequirementsPairSimilarity> res = await Task.Run(() =>
             {
-                using Stream stream = _pipeline.SimilarityAnalysisStream();
+                using Stream stream = WithPipeline(pipeline => pipeline.SimilarityAnalysisStream());
                 return JsonSerializer.Deserialize<List<RequirementsPairSimilarity>>(
                     stream, SERIALIZER_OPTIONS);
             });
@@ -210,7 +215,7 @@ namespace BrataTo.Common.Analysis
             ThrowExceptionIfDisposed();
             UnitAnalysisResult res = await Task.Run(() =>
             {
-                using Stream stream = _pipeline.UnitAnalysisStream();
+                using Stream stream = WithPipeline(pipeline => pipeline.UnitAnalysisStream());
                 return JsonSerializer.Deserialize<UnitAnalysisResult>(
                     stream, SERIALIZER_OPTIONS);
             });
@@ -236,7 +241,7 @@ namespace BrataTo.Common.Analysis
 
             TermAnalysisResult res = await Task.Run(() =>
             {
-                using Stream stream = _pipeline.TermAnalysisStream();
+                using Stream stream = WithPipeline(pipeline => pipeline.TermAnalysisStream());
                 return JsonSerializer.Deserialize<TermAnalysisResult>(
                     stream, SERIALIZER_OPTIONS);
             });
@@ -281,7 +286,7 @@ namespace BrataTo.Common.Analysis
                 await Task.Run(async () =>
                 {
                     string previewHtml =
-                        _pipeline.Report(metaData);
+                        WithPipeline(pipeline => pipeline.Report(metaData));
                     // The HTML is always written to the temp path. The PDF branch loads it from
                     // there, and the HTML branch moves it to the output path.
                     File.WriteAllText(htmlTempFilePath, previewHtml);
@@ -349,6 +354,20 @@ namespace BrataTo.Common.Analysis
         }
 
         /// <summary>
+        /// Runs a call on the current pipeline from a background thread. A configuration change
+        /// or Dispose waits until the call has returned, and a call that starts after Dispose
+        /// throws ObjectDisposedException.
+        /// </summary>
+        private T WithPipeline<T>(Func<DocPipeline, T> call)
+        {
+            lock (_pipelineLock)
+            {
+                ThrowExceptionIfDisposed();
+                return call(_pipeline);
+            }
+        }
+
+        /// <summary>
         /// Returns the file version of the assembly that contains DocPipeline.
         /// </summary>
         public static string QwlVersion()
@@ -371,9 +390,12 @@ namespace BrataTo.Common.Analysis
             _requirementsModel.Removed -= OnRequirementRemoved;
             _requirementsModel.Updated -= OnRequirementUpdated;
             _configurationManager.OnSelectedConfigurationChanged -= OnConfigurationChanged;
-            _pipeline?.Dispose();
-            _pipeline = null;
-            _disposed = true;
+            lock (_pipelineLock)
+            {
+                _pipeline?.Dispose();
+                _pipeline = null;
+                _disposed = true;
+            }
         }
 
         public class PdfReportArgs

@@ -87,6 +87,18 @@ namespace BrataTo.Tests.Analysis
             Assert.Equal(2, quality.Requirements.Count);
             Assert.Equal(new[] { "UniversalQuantifiers", "PassiveVoice" },
                 quality.Requirements.Values.Single(r => r.Requirement.OfficeId == "b").Problems.Select(p => p.Type.ToString()));
+
+            // An analysis still running when the service is disposed ends with a result or as
+            // disposed, never on a released or missing pipeline. Dispose races the pool thread, so
+            // it is tried several times.
+            for (int i = 0; i < 20; i++)
+            {
+                var qwl = new QwlService(session.Model, null, session.Configurations);
+                var running = qwl.QualityAnalysisAsync(default);
+                qwl.Dispose();
+                var ex = await Record.ExceptionAsync(() => running);
+                Assert.True(ex is null or ObjectDisposedException, ex?.ToString());
+            }
         }
 
         [Fact]
