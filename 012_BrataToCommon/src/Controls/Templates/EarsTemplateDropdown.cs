@@ -102,7 +102,9 @@ namespace BrataTo.Common.Controls.Templates
 
         private void ContextMenu_LostFocus(object sender, RoutedEventArgs e)
         {
-            if (LogicalTreeHelper.GetParent((DependencyObject)e.OriginalSource) == _contextMenu)
+            // The frame is null if the queued callback has not pushed it yet; OnMenuClosed ends it
+            // then.
+            if (LogicalTreeHelper.GetParent((DependencyObject)e.OriginalSource) == _contextMenu && _frame != null)
             {
                 // Ends the nested frame, letting the pushed callback return.
                 _frame.Continue = false;  // dispatcher is exited.
